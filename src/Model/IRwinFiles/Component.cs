@@ -1,0 +1,11 @@
+namespace IRwin.Model.IRwinFiles
+{
+    /// <summary>
+    /// Identifies the part of a file a header belongs to.
+    /// </summary>
+    public enum Component
+    {
+        Main,
+        LogData
+    }
+}
