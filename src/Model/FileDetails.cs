@@ -86,6 +86,14 @@ namespace IRwin.Model
             asString = fileName + "," + creationTime.ToString(CultureInfo.InvariantCulture) + "," + size;
         }
 
+        /// <summary>
+        /// Reads one line of the instrument's file list: "NAME.EXT,size,packed-date-time".
+        /// </summary>
+        public IRwinFileDetails(string raw) : base(SplitAndParseName(raw, out string[] rawParts), ParseCreationTime(rawParts), ParseSize(rawParts), ParseSubFileType(rawParts))
+        {
+            asString = raw;
+        }
+
         private static string SplitAndParseName(string raw, out string[] rawParts)
         {
             rawParts = raw.Split(',');

@@ -9,7 +9,6 @@ using System.Globalization;
 using System.Collections.Generic;
 using NLog;
 using System.IO.Compression;
-using System.Diagnostics.Eventing.Reader;
 
 using IRwin.Models;
 using IRwin.Tools;
@@ -18,7 +17,6 @@ using IRwin.Tools.Pdf.Data;
 using IRwin.Model.FaultCollection;
 using IRwin.Tools.FileParser;
 using IRwin.Models.IrwinCommunication;
-using IRwin.Tools.CommmunicationsDataExtractors;
 using IRwin.Model.IRwinFiles;
 
 namespace IRwin.Model
@@ -222,7 +220,7 @@ namespace IRwin.Model
         /// Formats a CH4 reading given in ppm. Returns false only when the text ended up in ppm
         /// (the ppm-only path or the lowest ppm ranges). LEL and percent results return true.
         /// </summary>
-        public static bool ConvertCH4toString(double ch4_val, IRwin_MODES mode_no, double C2H6_compValue, out string ch4_str, bool onlyPpm)
+        public static bool ConvertCH4toString(double ch4_val, IRwin_MODES mode_no, double C2H6_compValue, out string ch4_str, bool onlyPpm = false)
         {
             var gas_unit_to_use = (int)GAS_UNIT.PERCENT;
             var ch4_val_per = "F0";
@@ -559,7 +557,7 @@ namespace IRwin.Model
                         {
                             tmp += "ppm";
                         }
-                        else if (mo == IRwin_MODES.IRW_EX || mo == IRwin_MODES.IRW_EX_TOX || mo == IRwin_MODES.IRW_EX_ZERO || mo == IRwin_MODES.IRW_EX_TOX_ZERO || (mo >= IRwin_MODES.IRW_EX_2_2 && mo <= IRwin_MODES.IRW_EX_TOX_4_40_C3H8) || (mo >= IRwin_MODES.IRW_EX_ZERO_2_2 && mo <= IRwin_MODES.IRW_EX_TOX_ZERO_4_40_C3H8))
+                        else if (mo == IRwin_MODES.IRW_EX || mo == IRwin_MODES.IRW_EX_TOX || mo == IRwin_MODES.IRW_EX_ZERO || mo == IRwin_MODES.IRW_EX_TOX_ZERO)
                         {
                             tmp += "%LEL";
                         }
@@ -1976,7 +1974,7 @@ namespace IRwin.Model
                     // The hex digits list the float's bytes in memory order. "0000803F" parses to
                     // 0x0000803F, and after reversing the bytes reads back as 1.0 on a
                     // little-endian machine.
-                    double value_float = (float)BitConverter.ToSingle(BitConverter.GetBytes(value).Reverse().ToArray(), 0);
+                    double value_float = (float)BitConverter.ToSingle(Enumerable.Reverse(BitConverter.GetBytes(value)).ToArray(), 0);
 
                     // NaN is reported as -1 so callers always get a number.
                     if (double.IsNaN(value_float))

@@ -3,7 +3,7 @@ using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
 using IRwin.Model.FaultCollection;
 using IRwin.Model.Measurement;
-using IRwin.Model.Measurement.DataPointProducer;
+using static IRwin.Model.Measurement.DataPointProducer;
 using IRwin.Tools;
 using IRwin.Views;
 using System;

@@ -69,7 +69,7 @@ namespace IRwin.ViewModel
         {
             // Apply stays disabled while the communicator is busy or while no walking speed is
             // chosen (None).
-            return irwinCommunicatorModel.Status == CommunicatorStatus.Idle && SelectedGpsSetting != GpsSetting.None;
+            return irwinCommunicatorModel.Status == DeviceStatus.Standby && SelectedGpsSetting != GpsSetting.None;
         }
 
         /// <summary>

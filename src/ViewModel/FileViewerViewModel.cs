@@ -130,7 +130,7 @@ namespace IRwin.ViewModel
             {
                 // Keys the default header already covers are left out, so only extra fields are
                 // sorted into groups.
-                ExtraHeaderFields = HeaderFields.Where(kvp => !FileParser.DefaultHeader.REQUIRED_KEYS.Contains(kvp.Key)).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+                ExtraHeaderFields = HeaderFields.Where(kvp => !Tools.FileParser.DefaultHeader.REQUIRED_KEYS.Contains(kvp.Key)).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 LastCalibrationHeaderFields = FilterAndNormalizeResultKeys(ExtraHeaderFields, INDICATOR_CALIBRATION);
                 LastFunctionTestHeaderFields = FilterAndNormalizeResultKeys(ExtraHeaderFields, INDICATOR_FUNCTION_TEST);
                 // Misc holds everything not already placed under calibration or function test;

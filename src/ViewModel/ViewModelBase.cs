@@ -1,7 +1,6 @@
 using System;
 using IRwin.Models;
 using NLog;
-using IRwin.Services;
 using System.Collections.Concurrent;
 
 namespace IRwin.ViewModel

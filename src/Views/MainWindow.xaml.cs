@@ -11,6 +11,7 @@ namespace IRwin.Views
     public partial class MainWindow
     {
         SplashScreen splash;
+        bool quitting;
 
         public MainWindow()
         {
@@ -53,6 +54,9 @@ namespace IRwin.Views
         /// </summary>
         private void Quit(object sender, EventArgs e)
         {
+            // The menu's Shutdown closes the window, which raises Closing and comes back here.
+            if (quitting) return;
+            quitting = true;
             RadioButton checkedRb = TabContainer.Children.OfType<RadioButton>().FirstOrDefault(r => r.IsChecked.HasValue && r.IsChecked.Value);
             string name = checkedRb.Name;
 

@@ -86,7 +86,7 @@ namespace IRwin.Views
         public static bool IsValid(DependencyObject node)
         {
             node.RequireNonNull();
-            if (Validation.GetHasError(node))
+            if (System.Windows.Controls.Validation.GetHasError(node))
             {
                 if (node is IInputElement inputElement)
                 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using IRwin.Models.IrwinCommunication;
-using static IRwin.IRwinModel;
+using static IRwin.Model.IRwinModel;
 
 namespace IRwin.Model.IRwinFiles
 {

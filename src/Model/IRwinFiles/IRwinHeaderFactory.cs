@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IRwin.Models.IrwinCommunication;
-using static IRwin.IRwinModel;
+using static IRwin.Model.IRwinModel;
 
 namespace IRwin.Model.IRwinFiles
 {

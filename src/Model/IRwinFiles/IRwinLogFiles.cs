@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IRwin.Models.IrwinCommunication;
 using IRwin.Tools;
-using static IRwin.IRwinModel;
+using static IRwin.Model.IRwinModel;
 
 namespace IRwin.Model.IRwinFiles
 {
@@ -73,7 +73,7 @@ namespace IRwin.Model.IRwinFiles
         public double? Longitude { get; }
         public double? Altitude { get; }
 
-        public GpsFix(GpsStatus? status, int? satelliteCount, double? latitude, double? longitude, double? altitude)
+        public GpsFix(GpsStatus? status = null, int? satelliteCount = null, double? latitude = null, double? longitude = null, double? altitude = null)
         {
             this.Status = status;
             this.SatelliteCount = satelliteCount;

@@ -2,7 +2,7 @@ using IRwin.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static IRwin.IRwinModel;
+using static IRwin.Model.IRwinModel;
 
 namespace IRwin.Model.Measurement
 {

@@ -8,7 +8,7 @@ namespace IRwin.Model.Measurement
     /// Interface of a measurement.
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    interface IMeasurement<T>
+    interface IMeasurement<T> : IEnumerable<T>
     {
         /// <summary>
         /// A list of parsed data from a measurement file.

@@ -32,6 +32,8 @@ namespace IRwin.Model.Measurement
 
         public static IMeasurement<T> NewInstance(MeasurementBuilder<T> builder) => new Measurement<T>(builder);
 
+        public List<T> Items => items;
+
         public IEnumerator<T> GetEnumerator()          => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator()        => GetEnumerator();
     }

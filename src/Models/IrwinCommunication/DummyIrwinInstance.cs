@@ -33,7 +33,7 @@ namespace IRwin.Models.IrwinCommunication
 
         public static DummyIrwinInstance NewInstance(string name, int numFiles)
         {
-            return new DummyIrwinInstance(RequireNonNull(name), numFiles);
+            return new DummyIrwinInstance(name.RequireNonNull(), numFiles);
         }
 
         public Task<bool> ConnectAsync()

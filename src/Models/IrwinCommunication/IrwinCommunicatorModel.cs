@@ -482,7 +482,7 @@ namespace IRwin.Models.IrwinCommunication
                             "Failed to parse streamed values, likely sent in a unknow format.");
                         return;
                     }
-                    else if (TryReadLine(out line))
+                    else if (TryReadLine(out string line))
                     {
                         double? dataCh4 = IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CH4);
                         // A reading of exactly -1 is treated like a parse failure and counts as an

@@ -19,6 +19,9 @@ namespace IRwin.Tools.FileParser
             this.FileHeader = fileHeader;
         }
 
+        /// <summary>
+        /// Turns the file stream into a log record.
+        /// </summary>
         public abstract IRwinLogFile Parse(Stream fileStream);
 
         /// <summary>
@@ -34,14 +37,12 @@ namespace IRwin.Tools.FileParser
                 case "p":
                     return IRwinModel.UNITS.PPM;
                 case "%":
-                    // The explosive-range modes, including both NG mode ranges, read "%" as %LEL;
-                    // the ranges depend on the enum's member order.
+                    // A bare "%" is ambiguous: the EX modes report percent of the lower explosive
+                    // limit, all other modes percent by volume.
                     if (mode == IRwin_MODES.IRW_EX ||
                         mode == IRwin_MODES.IRW_EX_TOX ||
                         mode == IRwin_MODES.IRW_EX_ZERO ||
-                        mode == IRwin_MODES.IRW_EX_TOX_ZERO ||
-                        (mode >= IRwin_MODES.IRW_EX_MEASURE_NG1 && mode <= IRwin_MODES.IRW_EX_MEASURE_NG20) ||
-                        (mode >= IRwin_MODES.IRW_EX_MEASURE_CH4_NG1 && mode <= IRwin_MODES.IRW_EX_MEASURE_CH4_NG10))
+                        mode == IRwin_MODES.IRW_EX_TOX_ZERO)
                     {
                         return IRwinModel.UNITS.PERCENT_LEL;
                     }
@@ -57,15 +58,13 @@ namespace IRwin.Tools.FileParser
                     // Unknown tokens are only logged; the unit is then guessed from whether they
                     // contain '%'.
                     IrwinLogger.Get().Warn("Unknwon unit: '" + unit + "'");
-                    if (unit.Contains("%"))
+                    if (unit.Contains("%")) //e.g. seen "1.10 Vol. %"
                     {
                         // default to v/v allthough its wrong. Otherwise we get 10k %LEL ... :D
                         if (mode == IRwin_MODES.IRW_EX ||
                             mode == IRwin_MODES.IRW_EX_TOX ||
                             mode == IRwin_MODES.IRW_EX_ZERO ||
-                            mode == IRwin_MODES.IRW_EX_TOX_ZERO ||
-                            (mode >= IRwin_MODES.IRW_EX_MEASURE_NG1 && mode <= IRwin_MODES.IRW_EX_MEASURE_NG20) ||
-                            (mode >= IRwin_MODES.IRW_EX_MEASURE_CH4_NG1 && mode <= IRwin_MODES.IRW_EX_MEASURE_CH4_NG10))
+                            mode == IRwin_MODES.IRW_EX_TOX_ZERO)
                         {
                             return IRwinModel.UNITS.PERCENT_LEL;
                         }

@@ -1,7 +1,7 @@
 using IRwin.Model;
 using IRwin.ViewModel;
 
-using IRwinModel;
+using static IRwin.Model.IRwinModel;
 
 
 using IRwin.Model.FaultCollection;

@@ -56,7 +56,7 @@ namespace IRwin.Tools.FileParser
 
         private static GenericFileHeader ParseHeader(FileDetails fileDetails, Stream fileStream)
         {
-            IPreParser parser = PreParser.GetParser(fileDetails, fileStream);
+            APreParser parser = PreParser.GetParser(fileDetails, fileStream);
             string fileHeader = parser?.ReadHeader();
 
             return fileHeader == null ? null : HeaderParserFactory.ParseAndProduce(fileDetails, fileHeader).Parse(fileHeader);

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using IRwin.Model.Measurement;
-using IRwin.Model.Measurement.DataPointProducer;
+using static IRwin.Model.Measurement.DataPointProducer;
 using IRwin.Models;
 using IRwin.Properties;
 using IRwin.Tools.Pdf.Util;
