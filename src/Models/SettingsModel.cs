@@ -90,8 +90,8 @@ namespace IRwin.Models {
         }
 
         /// <summary>
-        /// The stored culture is only a preference; the code shown does not apply it to the running
-        /// threads.
+        /// The stored culture is applied as the UI culture at the next start (App.OnStartup), unless
+        /// UseSystemLanguge is set.
         /// </summary>
         public CultureInfo Language {
             get => settings.Language;

@@ -2,7 +2,6 @@ using IRwin.Views.Services;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Resources;
-using System.Windows.Data;
 
 namespace IRwin.ViewModel
 {
@@ -18,8 +17,6 @@ namespace IRwin.ViewModel
         public ApplicationSettingViewModel(MainViewModel mainViewModel)
         {
             this.mainViewModel = mainViewModel;
-
-            Binding binding = new Binding(nameof(Files.CurrentDownloadFolder)) { Source = Files.CurrentDownloadFolder };
         }
 
         public IExtendedCommand SaveCommand { get; } = new ExtendedCommand<object>(() => { });

@@ -34,6 +34,16 @@ namespace IRwin.Views
             splash.ShowDialog();
         }
 
+        private void ShowSettings(object sender, RoutedEventArgs e)
+        {
+            new ApplicationSettingWindow((ViewModel.MainViewModel)DataContext) { Owner = this }.ShowDialog();
+        }
+
+        private void ShowFaults(object sender, RoutedEventArgs e)
+        {
+            new FaultWindow { Owner = this }.ShowDialog();
+        }
+
         /// <summary>
         /// base.OnClosing raises the Closing event, so Quit runs after the view model has been
         /// disposed here.
