@@ -54,9 +54,12 @@ namespace IRwin.Model
 
         }
 
+        /// <summary>
+        /// A Default subType keeps the subtype found from the name, such as CSVLog for an IRW csv.
+        /// </summary>
         protected FileDetails(string fileName, DateTime? creationTime, int size, SubFileType subType) : this(fileName, creationTime, size)
         {
-            SubType = subType;
+            if (subType != SubFileType.Default) SubType = subType;
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to ABOVE GROUND.
         /// </summary>
         public static string am_above {
             get {
@@ -57,7 +57,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [vol. %],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to BAR HOLE.
         /// </summary>
         public static string am_barhole {
             get {
@@ -66,7 +66,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CH4 [GIA],Others [% LEL],CO [ppmv],H2 [vol. %],H2S [ppmv],C2H6 [ppmv],O2 [vol. %],CO2 [vol. %],Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to CONF.
         /// </summary>
         public static string am_conf {
             get {
@@ -75,7 +75,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [ppm],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to ETHANE ANALYSIS.
         /// </summary>
         public static string am_ethanlys {
             get {
@@ -84,7 +84,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to EX.
         /// </summary>
         public static string am_ex {
             get {
@@ -93,7 +93,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [ppb],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to EX TOX.
         /// </summary>
         public static string am_extox {
             get {
@@ -102,7 +102,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [vol. %],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to GAS.
         /// </summary>
         public static string am_gas {
             get {
@@ -111,7 +111,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to GC.
         /// </summary>
         public static string am_gc {
             get {
@@ -120,7 +120,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [vol. %],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to IN HOUSE.
         /// </summary>
         public static string am_inhouse {
             get {
@@ -129,7 +129,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [% LEL],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to PLANTS.
         /// </summary>
         public static string am_plants {
             get {
@@ -138,7 +138,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1,Analyte2,Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to UNDEFINED MODE.
         /// </summary>
         public static string am_undef_mode {
             get {
@@ -147,7 +147,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [ppm],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.dddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to UNIVERSAL.
         /// </summary>
         public static string am_universal {
             get {
@@ -156,7 +156,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Analyte1 [ppm],Analyte2 [ppb],Analyte3 [vol.%],Analyte4 [vol.%],Other analytes,Instrument mode,GPS latitude&gt; [dd.ddddd],GPS longitude [dd.ddddd],GPS condition,amsoft-variable,amsoft-valid,amsoft-warning,MMDD-val,runtime-val,r_time,framecount,altitude (m).
+        ///   Looks up a localized string similar to UNIVERSAL PLUS.
         /// </summary>
         public static string am_universal_plus {
             get {
@@ -241,7 +241,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to GPS Altitude [m],Altitude [m].
+        ///   Looks up a localized string similar to GPS Altitude [m].
         /// </summary>
         public static string csv_alt {
             get {
@@ -296,7 +296,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to GPS Latitude [dd.ddddddddd] [°],GPS Longitude [dd.ddddddddd] [°].
+        ///   Looks up a localized string similar to GPS Status.
         /// </summary>
         public static string csv_gps {
             get {
@@ -386,7 +386,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to C2H6 [ppmv].
+        ///   Looks up a localized string similar to C2H6-comp %.
         /// </summary>
         public static string csv_result_c2h6 {
             get {
@@ -404,7 +404,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CO [ppmv].
+        ///   Looks up a localized string similar to CO PPM.
         /// </summary>
         public static string csv_result_co {
             get {
@@ -413,7 +413,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CO2 [Vol. %].
+        ///   Looks up a localized string similar to CO2 %.
         /// </summary>
         public static string csv_result_CO2 {
             get {
@@ -422,7 +422,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to H2S [ppmv].
+        ///   Looks up a localized string similar to H2S PPM.
         /// </summary>
         public static string csv_result_h2s {
             get {
@@ -431,7 +431,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to O2 [vol. %].
+        ///   Looks up a localized string similar to O2 %.
         /// </summary>
         public static string csv_result_o2 {
             get {
@@ -440,7 +440,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to GPS Satellites.
+        ///   Looks up a localized string similar to Sat..
         /// </summary>
         public static string csv_sat {
             get {
@@ -476,7 +476,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (gia),Unit.
+        ///   Looks up a localized string similar to gia.
         /// </summary>
         public static string csv_unit_gia {
             get {
@@ -485,7 +485,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (na),Unit.
+        ///   Looks up a localized string similar to na.
         /// </summary>
         public static string csv_unit_na {
             get {
@@ -494,7 +494,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (%),Unit.
+        ///   Looks up a localized string similar to %.
         /// </summary>
         public static string csv_unit_percent {
             get {
@@ -503,7 +503,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (%LEL),Unit.
+        ///   Looks up a localized string similar to %LEL.
         /// </summary>
         public static string csv_unit_percent_lel {
             get {
@@ -512,7 +512,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (ppm),Unit.
+        ///   Looks up a localized string similar to ppm.
         /// </summary>
         public static string csv_unit_ppm {
             get {
@@ -521,7 +521,7 @@ namespace IRwin.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (Vol.%),Unit.
+        ///   Looks up a localized string similar to Vol%.
         /// </summary>
         public static string csv_unit_vol_percent {
             get {

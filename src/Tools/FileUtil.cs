@@ -4,7 +4,9 @@ using IRwin.Models.IrwinCommunication;
 using System;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using IRwin.Model;
 using IRwin.Tools;
 
 namespace IRwin.Tools
@@ -73,6 +75,45 @@ namespace IRwin.Tools
         public static bool IsIRwinFile(string filename) => IsFileOf(filename, LogExt, DatExt);
 
         public static bool IsPackedIRwinFile(string filename) => IsFileOf(filename, ZipExt);
+
+        /// <summary>
+        /// The files of a picked file's folder, or the entries of a picked zip, as a file list.
+        /// </summary>
+        public static FilesEventArgs ListLocalFiles(string file)
+        {
+            if (IsPackedIRwinFile(file))
+            {
+                using (var zip = ZipFile.OpenRead(file))
+                {
+                    // Folder entries have an empty name; only files are listed.
+                    return FilesEventArgs.FromCompressedFolder(zip.Entries.Where(entry => entry.Name.Length > 0)
+                        .Select(entry => new IRwinFileDetails(entry.FullName, entry.LastWriteTime.DateTime, (int)entry.Length)).ToList(), file);
+                }
+            }
+            string folder = Path.GetDirectoryName(file);
+            return FilesEventArgs.FromDirectory(new DirectoryInfo(folder).GetFiles()
+                .Select(info => new IRwinFileDetails(info.Name, info.LastWriteTime, (int)info.Length)).ToList(), folder);
+        }
+
+        /// <summary>
+        /// Reads a file of a local list into memory. The parsers seek in it, and the pre-parser
+        /// they share keeps it per file, so it is returned open.
+        /// </summary>
+        public static Stream ReadLocalFile(FileListSource source, string sourcePath, string fileName)
+        {
+            if (source == FileListSource.LocalCompressedFolder)
+            {
+                using (var zip = ZipFile.OpenRead(sourcePath))
+                using (var entry = zip.GetEntry(fileName).Open())
+                {
+                    var content = new MemoryStream();
+                    entry.CopyTo(content);
+                    content.Position = 0;
+                    return content;
+                }
+            }
+            return new MemoryStream(File.ReadAllBytes(Path.Combine(sourcePath, fileName)));
+        }
 
         /// Checks if a file can be read.
         /// 

@@ -35,6 +35,7 @@ namespace IRwin.ViewModel
         /// </summary>
         public void OnContentRendered()
         {
+            ShowLastLocalFiles();
         }
 
         public override void Dispose()
@@ -88,6 +89,75 @@ namespace IRwin.ViewModel
         #endregion
 
         #region File tab: local files and the viewer
+
+        private IExtendedCommand openLocalFileCommand;
+        private IExtendedCommand viewSelectedFilesCommand;
+
+        /// <summary>
+        /// Picks a csv, zip, log or dat file: its folder, or the zip's entries, fill the file list,
+        /// and a picked log or csv file opens in the viewer.
+        /// </summary>
+        public IExtendedCommand OpenLocalFileCommand
+            => openLocalFileCommand ?? (openLocalFileCommand = new ExtendedCommand<Views.Services.IDialogService>(OpenLocalFile));
+
+        /// <summary>
+        /// Opens the selected files of a list read from this computer in the viewer.
+        /// </summary>
+        public IExtendedCommand ViewSelectedFilesCommand
+            => viewSelectedFilesCommand ?? (viewSelectedFilesCommand = new ExtendedCommand<Views.Services.IDialogService>(dialogService => GetSelectedFiles().ForEach(file => ViewLocalFile(file, dialogService))));
+
+        private void OpenLocalFile(Views.Services.IDialogService dialogService)
+        {
+            string lastFile = SettingsModel.Default.LastOpenedFileLoadPath;
+            int fileType = SettingsModel.Default.LastOpenedFileType;
+            // The picker opens in the folder of the last picked file, and on the file type last
+            // shown, even when it was cancelled.
+            bool picked = dialogService.SelectIRwinFile(out string file, lastFile == string.Empty ? "" : System.IO.Path.GetDirectoryName(lastFile), ref fileType);
+            SettingsModel.Default.LastOpenedFileType = fileType;
+            if (!picked) return;
+
+            SettingsModel.Default.LastOpenedFileLoadPath = file;
+            ShowFiles(Tools.FileUtil.ListLocalFiles(file));
+            if (Tools.FileUtil.IsFileOf(file, Tools.FileUtil.LogExt, Tools.FileUtil.CsvExt))
+            {
+                ViewLocalFile(FileList.Select(item => item.BaseItem).First(item => item.FileName == System.IO.Path.GetFileName(file)), dialogService);
+            }
+        }
+
+        /// <summary>
+        /// With OpenLastDirOnStartup the list starts with the last picked file's folder or zip, if
+        /// that file still exists.
+        /// </summary>
+        private void ShowLastLocalFiles()
+        {
+            if (SettingsModel.Default.OpenLastDirOnStartup && Tools.FileUtil.FileExist(SettingsModel.Default.LastOpenedFileLoadPath))
+            {
+                ShowFiles(Tools.FileUtil.ListLocalFiles(SettingsModel.Default.LastOpenedFileLoadPath));
+            }
+        }
+
+        /// <summary>
+        /// The instrument's files are not on this computer, so only a local list's files open.
+        /// </summary>
+        private void ViewLocalFile(Model.IRwinFileDetails file, Views.Services.IDialogService dialogService)
+        {
+            if (FileListSource == FileListSource.ConnectedIRwin) return;
+            try
+            {
+                Model.IRwinFiles.IRwinFile parsed = Tools.FileParser.IRwinFileParser.ParseFile(file, Tools.FileUtil.ReadLocalFile(FileListSource, FileListSourcePath, file.FileName));
+                // Files without a log parser, such as dat files, come back as null.
+                if (parsed == null)
+                {
+                    dialogService.ShowError(Properties.strings.dlg_header_error, Properties.strings.error_file_type_not_supported);
+                    return;
+                }
+                new Views.FileViewerWindow(new FileViewerViewModel(parsed)).Show();
+            }
+            catch (System.FormatException e)
+            {
+                dialogService.ShowError(Properties.strings.dlg_header_error, e.Message);
+            }
+        }
 
         #endregion
 

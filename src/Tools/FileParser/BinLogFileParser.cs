@@ -20,7 +20,7 @@ namespace IRwin.Tools.FileParser {
 			long bodyStartPos = fileStream.Position;
 			// Only these two main versions write the 53-byte layout with text-encoded gas values;
 			// every other version is read as the 42-byte binary-float layout.
-			if (new List<IRwinVersion> { new IRwinVersion(1, 2, 40), new IRwinVersion(1, 3, 87) }.Contains(FileHeader.Versions.MainVersion)) {
+			if (new List<IRwinVersion> { IRwinVersion.V_1_02_40, IRwinVersion.V_1_03_87 }.Contains(FileHeader.Versions.MainVersion)) {
 				// 53 = 8 timestamp/status bytes + 12 GPS + 2 mode + 1 unit + 6 text fields × 5,
 				// and it must equal Marshal.SizeOf(LongRow).
 				rowLength = 53;
@@ -80,10 +80,10 @@ namespace IRwin.Tools.FileParser {
 		private static IRwinLogRow StructToRow(ShortRow rowStruct) {
 			var mode = (IRwin_MODES)rowStruct.IRwinMode;
 			var unit = IRwinModel.UNITS.PPM;
-			// A true return marks %LEL, otherwise the unit stays ppm, and the converted text
-			// becomes the CH4 value.
+			// A true return marks a percent text, %LEL or vol% as the mode decides; otherwise the
+			// unit stays ppm, and the converted text becomes the CH4 value.
 			if (IRwinModel.ConvertCH4toString(rowStruct.CH4, mode, 0, out string tmpCh4)) {
-				unit = IRwinModel.UNITS.PERCENT_LEL;
+				unit = ParseCh4Unit("%", mode);
 			}
 			if (double.TryParse(tmpCh4, out var ch4)) {
 				var cells = new Dictionary<IRwinLogFile.DATA_COLUMNS, double?>() {

@@ -47,8 +47,8 @@ namespace IRwin.Tools.FileParser
         protected override GpsFix ParseGpsCells(
             string status,
             string satelliteCount,
-            string longitude,
             string latitude,
+            string longitude,
             string altitude
         )
         {

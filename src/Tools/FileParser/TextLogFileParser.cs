@@ -259,8 +259,8 @@ namespace IRwin.Tools.FileParser
         protected virtual GpsFix ParseGpsCells(
             string status,
             string satelliteCount,
-            string longitude,
             string latitude,
+            string longitude,
             string altitude
         )
         {
