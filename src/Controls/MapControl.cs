@@ -49,10 +49,11 @@ namespace IRwin.Controls
             double maxLong = Math.Max(long1, long2);
             double averageLat = (maxLat + minLat) / 2;
             double averageLong = (maxLong + minLong) / 2;
-            // When one longitude is negative and the other positive, the midpoint is taken across
-            // the ±180 line. For example, -170 and 170 give a margin of 360-170-170=20 and a
-            // result of -170-10=-180. A result below -180 is wrapped back by adding 360.
-            if (minLong.CompareTo(0) < 0 && maxLong.CompareTo(0) > 0)
+            // When the longitudes lie more than 180 apart, the shorter way between them crosses
+            // the ±180 line and the midpoint is taken there. For example, -170 and 170 give a
+            // margin of 360-170-170=20 and a result of -170-10=-180, while -1.5 and 2.3 keep the
+            // plain average 0.4. A result below -180 is wrapped back by adding 360.
+            if ((maxLong - minLong).CompareTo(180) > 0)
             {
                 double crossLinePassageMargin = 360 + minLong - maxLong;
                 averageLong = minLong - crossLinePassageMargin / 2;
@@ -197,9 +198,9 @@ namespace IRwin.Controls
             }
         }
 
-        public GMapRoute BindableGmapRoute
+        public List<GMapRoute> BindableGmapRoute
         {
-            get { return (GMapRoute)GetValue(BindableGmapRouteProperty); }
+            get { return (List<GMapRoute>)GetValue(BindableGmapRouteProperty); }
             set { SetValue(BindableGmapRouteProperty, value); }
         }
     }

@@ -313,8 +313,9 @@ namespace IRwin.Models
             {
                 // In a gap segment, segment[1] is the first non-fixed point. Only that segment
                 // type takes the else branch and is drawn as one dashed straight line from the
-                // first point to the last.
-                if (segment[1].IsGpsStatusFixed())
+                // first point to the last. A one-point segment (a log whose only fix is its last
+                // reading) is a fixed route of that point.
+                if (segment.Count == 1 || segment[1].IsGpsStatusFixed())
                 {
                     var track = segment.Select(dp => new PointLatLng(dp.Latitude.Value, dp.Longitude.Value));
 

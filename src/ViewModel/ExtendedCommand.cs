@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 
 namespace IRwin.ViewModel
 {
@@ -21,12 +22,22 @@ namespace IRwin.ViewModel
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private event EventHandler canExecuteChanged;
+
+        /// <summary>
+        /// Handlers also hear CommandManager.RequerySuggested, so bound controls re-query after
+        /// user input as well as on RaiseCanExecuteChanged.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter) => canExecute == null || canExecute();
 
         public void Execute(object parameter) => execute(parameter is T value ? value : default);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -93,6 +93,104 @@ namespace IRwin.ViewModel
 
         #region Map tab
 
+        private MapModel mapModel;
+        private readonly GasRangeModel gasRangeModel = new GasRangeModel();
+        private readonly FilterStrategyModel filterStrategyModel = new FilterStrategyModel();
+        private IExtendedCommand openMapCsvCommand;
+        private IExtendedCommand selectMapFilterCommand;
+        private IExtendedCommand applyGasRangeMaskCommand;
+        private IExtendedCommand nextMapProviderCommand;
+        private IExtendedCommand mapCreatedCommand;
+
+        /// <summary>
+        /// The map control, handed over through MapCreatedCommand once it shows markers. It is held
+        /// as object, and the map model made on first use, so the view model can be built where
+        /// WPF types do not load (the tests).
+        /// </summary>
+        private object mapView;
+
+        /// <summary>
+        /// Made on first use: its marker sets hold WPF shapes.
+        /// </summary>
+        private MapModel Map => mapModel ?? (mapModel = MapModel.NewInstance());
+
+        public GMap.NET.MapProviders.GMapProvider MapProvider => Map.CurrentMapProvider;
+        public int MapMinZoom => Map.CurrentMinZoom;
+        public int MapMaxZoom => Map.CurrentMaxZoom;
+        public System.Collections.Generic.HashSet<GMap.NET.WindowsPresentation.GMapMarker> MapMarkers => Map.MapMarkers;
+        public System.Collections.Generic.List<GMap.NET.WindowsPresentation.GMapRoute> MapRoutes => Map.MapRoutes;
+
+        /// <summary>
+        /// The gas bands hidden on the map (the band toggles) and greyed in the map report.
+        /// </summary>
+        public GasRangeMask GasRangeMask { get; } = new GasRangeMask();
+
+        public IExtendedCommand OpenMapCsvCommand
+            => openMapCsvCommand ?? (openMapCsvCommand = new ExtendedCommand<Views.Services.IDialogService>(OpenMapCsv));
+
+        public IExtendedCommand SelectMapFilterCommand
+            => selectMapFilterCommand ?? (selectMapFilterCommand = new ExtendedCommand<Views.Services.ISelectFilterService>(SelectMapFilter));
+
+        /// <summary>
+        /// Run by the band toggles after they changed GasRangeMask.
+        /// </summary>
+        public IExtendedCommand ApplyGasRangeMaskCommand
+            => applyGasRangeMaskCommand ?? (applyGasRangeMaskCommand = new ExtendedCommand<object>(() => Map.ApplyGasRangeMask(gasRangeModel.Range, GasRangeMask)));
+
+        public IExtendedCommand NextMapProviderCommand
+            => nextMapProviderCommand ?? (nextMapProviderCommand = new ExtendedCommand<object>(NextMapProvider));
+
+        public IExtendedCommand MapCreatedCommand
+            => mapCreatedCommand ?? (mapCreatedCommand = new ExtendedCommand<object>(map => mapView = map));
+
+        /// <summary>
+        /// The dialog starts in the folder of the CSV opened last.
+        /// </summary>
+        private void OpenMapCsv(Views.Services.IDialogService dialogService)
+        {
+            string lastCsv = SettingsModel.Default.LastOpenedMapCsvPath;
+            if (!dialogService.SelectCsvFile(out string file, string.IsNullOrEmpty(lastCsv) ? string.Empty : System.IO.Path.GetDirectoryName(lastCsv)))
+            {
+                return;
+            }
+            SettingsModel.Default.LastOpenedMapCsvPath = file;
+            // A file that gives no route registers its fault in the model and shows nothing new.
+            if (Map.DrawRouteOnMap(file, filterStrategyModel.SpeedLimit))
+            {
+                ShowMeasurementOnMap();
+            }
+        }
+
+        /// <summary>
+        /// After Save in the filter dialog the shown measurement is filtered again.
+        /// </summary>
+        private void SelectMapFilter(Views.Services.ISelectFilterService selectFilterService)
+        {
+            if (selectFilterService.SelectFilter(gasRangeModel, filterStrategyModel) && Map.HasMeasurement())
+            {
+                Map.UpdateRoutes(filterStrategyModel.SpeedLimit);
+                ShowMeasurementOnMap();
+            }
+        }
+
+        /// <summary>
+        /// New markers are all visible, so the hidden bands are hidden again.
+        /// </summary>
+        private void ShowMeasurementOnMap()
+        {
+            Map.FilterMarkers(filterStrategyModel.ActiveFilterStrategy, gasRangeModel.Range, filterStrategyModel.SpeedLimit);
+            Map.ApplyGasRangeMask(gasRangeModel.Range, GasRangeMask);
+            RaisePropertyChanged(nameof(MapRoutes));
+            RaisePropertyChanged(nameof(MapMarkers));
+        }
+
+        private void NextMapProvider()
+        {
+            Map.UpdateToNextProvider();
+            RaisePropertyChanged(nameof(MapProvider));
+            RaisePropertyChanged(nameof(MapMaxZoom));
+        }
+
         #endregion
 
         #region Map report

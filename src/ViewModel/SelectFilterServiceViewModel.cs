@@ -11,7 +11,7 @@ namespace IRwin.ViewModel
     {
         private readonly Models.GasRangeModel gasRangeModel;
         private readonly Models.FilterStrategyModel filterStrategyModel;
-        private readonly Models.FilterStrategy activatedFilterStrategy;
+        private Models.FilterStrategy activatedFilterStrategy;
 
         private ICommand saveFilterCommand;
 
@@ -21,17 +21,17 @@ namespace IRwin.ViewModel
             this.gasRangeModel = Tools.ValidationUtil.RequireNonNull(gasRangeModel);
             this.filterStrategyModel = Tools.ValidationUtil.RequireNonNull(filterStrategyModel);
 
-            // Read once at construction. GasRange has no setter, so saving writes back this same
-            // instance.
-            GasRange = gasRangeModel.Range;
+            // A copy of the stored range, read once at construction, so edits reach the model only
+            // when saving writes this instance back.
+            GasRange = new Models.GasRange(gasRangeModel.Range);
             IsDifferenceFilterStrategy = filterStrategyModel.FilterStrategyType == Models.FilterStrategy.Difference;
             IsDistanceFilterStrategy = filterStrategyModel.FilterStrategyType == Models.FilterStrategy.Distance;
             Distance = filterStrategyModel.DistanceFilterStrategy.Distance;
             Difference = filterStrategyModel.DifferenceFilterStrategy.Difference;
             MaxSpeed = filterStrategyModel.SpeedLimit;
 
-            // Snapshot of the strategy taken at construction. Both Is...FilterStrategy getters
-            // derive from this field.
+            // The strategy taken at construction; selecting a radio button changes it. Both
+            // Is...FilterStrategy getters derive from this field.
             activatedFilterStrategy = filterStrategyModel.FilterStrategyType;
         }
 
@@ -43,9 +43,13 @@ namespace IRwin.ViewModel
             get { return activatedFilterStrategy == Models.FilterStrategy.Difference; }
             set
             {
-                // Raising only on true lets the paired radio buttons both refresh when one of them
-                // is selected.
-                if (value) RaiseFilterPropertiesChanged();
+                // Only true selects; raising then lets the paired radio buttons both refresh when
+                // one of them is selected.
+                if (value)
+                {
+                    activatedFilterStrategy = Models.FilterStrategy.Difference;
+                    RaiseFilterPropertiesChanged();
+                }
             }
         }
 
@@ -54,7 +58,11 @@ namespace IRwin.ViewModel
             get { return activatedFilterStrategy == Models.FilterStrategy.Distance; }
             set
             {
-                if (value) RaiseFilterPropertiesChanged();
+                if (value)
+                {
+                    activatedFilterStrategy = Models.FilterStrategy.Distance;
+                    RaiseFilterPropertiesChanged();
+                }
             }
         }
         public int Difference { get; set; }
