@@ -182,6 +182,7 @@ namespace IRwin.ViewModel
             Map.ApplyGasRangeMask(gasRangeModel.Range, GasRangeMask);
             RaisePropertyChanged(nameof(MapRoutes));
             RaisePropertyChanged(nameof(MapMarkers));
+            CreateMapReportCommand.RaiseCanExecuteChanged();
         }
 
         private void NextMapProvider()
@@ -194,6 +195,67 @@ namespace IRwin.ViewModel
         #endregion
 
         #region Map report
+
+        /// <summary>
+        /// The report shows the comment in three rows of 36 characters.
+        /// </summary>
+        private const int MapReportCharacterLimit = 108;
+        private IExtendedCommand createMapReportCommand;
+
+        /// <summary>
+        /// Enabled while a measurement is shown on the map.
+        /// </summary>
+        public IExtendedCommand CreateMapReportCommand
+            => createMapReportCommand ?? (createMapReportCommand = new ExtendedCommand<Views.Services.ICommentService>(CreateMapReport, () => mapView != null && Map.HasMeasurement()));
+
+        /// <summary>
+        /// Asks for the comment and icon, captures the map as shown and writes the report into the
+        /// folder of the last map report (at first the folder of the CSV); the icon is the one the
+        /// dialog keeps in LastUsedMapIcon.
+        /// </summary>
+        private void CreateMapReport(Views.Services.ICommentService commentService)
+        {
+            if (!commentService.AskForComment(MapReportCharacterLimit, out string comment))
+            {
+                return;
+            }
+            string folder = System.IO.Directory.Exists(SettingsModel.Default.LastSavedMapPdfPath)
+                ? SettingsModel.Default.LastSavedMapPdfPath
+                : System.IO.Path.GetDirectoryName(Map.CurrentMeasurementFilename);
+            string iconFile = SettingsModel.Default.LastUsedMapIcon;
+            string pdf;
+            using (System.Drawing.Bitmap map = Tools.Pdf.IrwPdf.FromFrameworkElement((System.Windows.FrameworkElement)mapView, 96, 96))
+            using (System.Drawing.Bitmap icon = Tools.FileUtil.FileExist(iconFile) ? new System.Drawing.Bitmap(iconFile) : null)
+            {
+                var report = Tools.Pdf.IrwPdf.StepBuilder.NewFormatStep()
+                    .AddFormat(Map.CurrentFormat)
+                    .AddMeasurement(Map.CurrentMeasurement)
+                    .AddBitmap(map)
+                    .AddFolder(folder)
+                    .AddFilename(Map.CurrentMeasurementFilename)
+                    .AddGasRange(gasRangeModel.Range)
+                    .AddGasRangeMask(GasRangeMask);
+                if (icon != null)
+                {
+                    report = report.AddIcon(icon);
+                }
+                if (!string.IsNullOrEmpty(comment))
+                {
+                    report = report.AddComment(comment);
+                }
+                pdf = report.Build().GeneratePdf();
+            }
+            if (pdf == null)
+            {
+                Model.FaultCollection.FaultModel.RegisterFault(Model.FaultCollection.FaultPart.FILE_PARSE, Model.FaultCollection.FaultType.STORAGE_LOCATION_UNAVAILABLE, "Failed to write the map report into '" + folder + "'.");
+                return;
+            }
+            SettingsModel.Default.LastSavedMapPdfPath = System.IO.Path.GetDirectoryName(pdf);
+            if (SettingsModel.Default.OpenGeneratedFilesInDefaultApplication)
+            {
+                System.Diagnostics.Process.Start(pdf);
+            }
+        }
 
         #endregion
 

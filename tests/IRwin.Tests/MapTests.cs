@@ -19,18 +19,14 @@ namespace IRwin.Tests
         private const double MetresPerDegree = 111195;
 
         /// <summary>
-        /// Writes a survey CSV (';'-separated) into folder: three header rows, the column titles,
-        /// then one row per reading. A null metre offset is a reading without a fix.
+        /// Writes a survey CSV (';'-separated) into folder: three rows naming the instrument (none
+        /// without a serial), the column titles, then one row per reading. A null metre offset is
+        /// a reading without a fix.
         /// </summary>
         internal static string WriteCsv(string folder, string serial, params (double? north, string ch4, string unit, string mode)[] readings)
         {
-            var lines = new List<string>
-            {
-                "Instrument;S-100",
-                "S/N:;" + serial,
-                "Software version:;1.2.3",
-                "Date;Time;GPS Status;Sat.;Lat;Long;Alt;Mode;CH4;;CO2 %;O2 %;H2S PPM;CO PPM;C2H6-comp %;CH4 PPM",
-            };
+            var lines = serial == null ? new List<string>() : new List<string> { "Instrument;S-100", "S/N:;" + serial, "Software version:;1.2.3" };
+            lines.Add("Date;Time;GPS Status;Sat.;Lat;Long;Alt;Mode;CH4;;CO2 %;O2 %;H2S PPM;CO PPM;C2H6-comp %;CH4 PPM");
             var start = new DateTime(2021, 3, 4, 14, 5, 0);
             for (int i = 0; i < readings.Length; i++)
             {

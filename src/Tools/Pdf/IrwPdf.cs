@@ -350,8 +350,9 @@ namespace IRwin.Tools.Pdf
             PdfSharpCanvas pdfSharpCanvas = new PdfSharpCanvas();
 
             string instrumentNameString = "";
-            string serialNumberString = "S/N: N/A";
-            string softwareVersionString = "Software version: N/A";
+            // The defaults are given without their labels, which the header adds.
+            string serialNumberString = "N/A";
+            string softwareVersionString = "N/A";
 
             if (format.HasRedundantRows())
             {
@@ -447,10 +448,8 @@ namespace IRwin.Tools.Pdf
             }
             else
             {
-                // The serial string has had "S/N: " removed by now, so Substring(5) drops a
-                // further five characters; a serial shorter than five characters throws
-                // ArgumentOutOfRangeException here.
-                filename = Path.Combine(folder, serialNumberString.Substring(5) + "_" + dateString + "_map.pdf");
+                // The serial string has had "S/N: " removed by now, so it is used whole.
+                filename = Path.Combine(folder, serialNumberString + "_" + dateString + "_map.pdf");
             }
 
             // The PDF path is checked for an existing file here and checked again with FileUtil
