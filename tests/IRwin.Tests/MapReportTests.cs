@@ -3,60 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Text.RegularExpressions;
 using IRwin.Model.Measurement;
 using IRwin.Models;
 using IRwin.Properties;
 using IRwin.Tools.Pdf;
-using PdfSharpCore.Pdf;
-using PdfSharpCore.Pdf.Content;
-using PdfSharpCore.Pdf.Content.Objects;
-using PdfSharpCore.Pdf.IO;
 using Xunit;
 
 namespace IRwin.Tests
 {
-    /// <summary>
-    /// Reads back the texts of a PDF's first page, one per text-showing operator. PdfSharpCore
-    /// writes glyph ids, which the ToUnicode map of the font in use turns back into characters.
-    /// </summary>
-    internal static class PdfText
-    {
-        private static readonly Regex Range = new Regex(@"<([0-9A-F]+)>\s*<([0-9A-F]+)>\s*<([0-9A-F]+)>", RegexOptions.IgnoreCase);
-
-        internal static List<string> Read(string file)
-        {
-            PdfPage page = PdfReader.Open(file, PdfDocumentOpenMode.Import).Pages[0];
-            PdfDictionary fonts = page.Resources.Elements.GetDictionary("/Font");
-            var maps = fonts.Elements.Keys.ToDictionary(name => name, name => ToUnicode(fonts.Elements.GetDictionary(name)));
-            var texts = new List<string>();
-            Dictionary<int, char> map = null;
-            foreach (COperator op in ContentReader.ReadContent(page).OfType<COperator>())
-            {
-                if (op.OpCode.Name == "Tf") map = maps[((CName)op.Operands[0]).Name];
-                if (op.OpCode.Name == "Tj")
-                {
-                    string glyphs = ((CString)op.Operands[0]).Value;
-                    texts.Add(new string(Enumerable.Range(0, glyphs.Length / 2).Select(i => map[glyphs[2 * i] << 8 | glyphs[2 * i + 1]]).ToArray()));
-                }
-            }
-            return texts;
-        }
-
-        private static Dictionary<int, char> ToUnicode(PdfDictionary font)
-        {
-            string cmap = Encoding.ASCII.GetString(font.Elements.GetDictionary("/ToUnicode").Stream.UnfilteredValue);
-            var map = new Dictionary<int, char>();
-            foreach (Match range in Range.Matches(cmap))
-            {
-                int[] hex = Enumerable.Range(1, 3).Select(g => Convert.ToInt32(range.Groups[g].Value, 16)).ToArray();
-                for (int glyph = hex[0]; glyph <= hex[1]; glyph++) map[glyph] = (char)(hex[2] + glyph - hex[0]);
-            }
-            return map;
-        }
-    }
-
     public class MapReportTests : IDisposable
     {
         private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "irwin-report-" + Guid.NewGuid())).FullName;
