@@ -31,7 +31,7 @@ namespace IRwin.Tests
             for (int i = 0; i < readings.Length; i++)
             {
                 var (north, ch4, unit, mode) = readings[i];
-                string position = north.HasValue ? FormattableString.Invariant($"GPS FIX3D;7;{59.3 + north.Value / MetresPerDegree:R};18.1") : "GPS NOFIX;0;-;-";
+                string position = north.HasValue ? FormattableString.Invariant($"{Properties.Resources.gps_fix3d};7;{59.3 + north.Value / MetresPerDegree:R};18.1") : Properties.Resources.gps_nofix + ";0;-;-";
                 lines.Add(FormattableString.Invariant($"{start.AddSeconds(i):yyyy-MM-dd};{start.AddSeconds(i):HH:mm:ss};{position};20;{mode};{ch4};{unit};0.0;20.9;0;0;0;{ch4}"));
             }
             string file = Path.Combine(folder, "survey.csv");
@@ -50,7 +50,7 @@ namespace IRwin.Tests
             return new DataPoint(row)
             {
                 DateTime = new DateTime(2021, 3, 4, 14, 5, 0).AddSeconds(seconds),
-                GpsStatus = north.HasValue ? "GPS FIX3D" : "GPS NOFIX",
+                GpsStatus = north.HasValue ? Properties.Resources.gps_fix3d : Properties.Resources.gps_nofix,
                 Latitude = north.HasValue ? 59.3 + north.Value / MetresPerDegree : (double?)null,
                 Longitude = north.HasValue ? 18.1 : (double?)null,
                 Ch4 = ppm,

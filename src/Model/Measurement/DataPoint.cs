@@ -117,12 +117,13 @@ namespace IRwin.Model.Measurement
             public bool IsGpsStatusFixed()
             {
                 bool locked = false;
-                if ("GPS FIX2D".Equals(GpsStatus))
+                // The statuses as the program's CSV writes them (Resources.gps_fix2d, gps_fix3d).
+                if (Resources.gps_fix2d.Equals(GpsStatus))
                 {
                     if (Longitude != null && Latitude != null && Latitude.Value.CompareTo(0.0) != 0 && Longitude.Value.CompareTo(0.0) != 0)
                         locked = true;
                 }
-                else if ("GPS FIX3D".Equals(GpsStatus))
+                else if (Resources.gps_fix3d.Equals(GpsStatus))
                 {
                     if (Longitude != null && Latitude != null && Latitude.Value.CompareTo(0.0) != 0 && Longitude.Value.CompareTo(0.0) != 0)
                         locked = true;
