@@ -492,7 +492,9 @@ namespace IRwin.Models.IrwinCommunication
                             IRwin_MODES idleMode = IRwin_MODES.IRW_ROOT;
                             // The mode is read as two hex characters at index 18. If they do not
                             // parse, the root mode is used. A line shorter than 20 characters
-                            // makes Substring throw.
+                            // makes Substring throw. The instrument counts its measuring modes
+                            // from 0, which is mode 110 here: the unit and the text both use
+                            // mode + 110.
                             if (Int32.TryParse(line.Substring(18, 2), NumberStyles.HexNumber, CultureInfo.CurrentCulture.NumberFormat, out int modeInt))
                             {
                                 idleMode = (IRwin_MODES)modeInt;
@@ -515,7 +517,7 @@ namespace IRwin.Models.IrwinCommunication
                             }
 
                             ch4String += isVolume ? " vol%" : " ppm";
-                            progress.Report(StreamProgressInfo.From(new NewSensorDataEventArgs(DateTime.Now, ch4, ch4String, $"{IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CO2):0.0}", IRWinModes.Get(idleMode).Text)));
+                            progress.Report(StreamProgressInfo.From(new NewSensorDataEventArgs(DateTime.Now, ch4, ch4String, $"{IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CO2):0.0}", IRWinModes.Get(idleMode + 110).Text)));
                         }
                         else
                         {
