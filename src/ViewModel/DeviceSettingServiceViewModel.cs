@@ -60,9 +60,13 @@ namespace IRwin.ViewModel
 
         #endregion ICommand implementations
 
+        /// <summary>
+        /// Choosing a walking speed can make Apply possible.
+        /// </summary>
         private void SelectGpsSetting(GpsSetting gpsSetting)
         {
             SelectedGpsSetting = gpsSetting;
+            UpdateDeviceSettingCommand.RaiseCanExecuteChanged();
         }
 
         private bool CanUpdateDeviceSetting()
@@ -83,7 +87,8 @@ namespace IRwin.ViewModel
 
             string version = await irwinCommunicatorModel.GetVersionAsync(instance);
             IRwinVersion deviceVersion = new IRwinVersion(version);
-            if (deviceVersion.Equals(string.Empty))
+            // An instrument that does not answer gives an empty version.
+            if (version.Equals(string.Empty))
             {
                 Result = Views.Services.DeviceSettingServiceResult.Fail;
             }

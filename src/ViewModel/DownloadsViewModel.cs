@@ -97,8 +97,10 @@ namespace IRwin.ViewModel
 
         private DownloadsViewModel(IExtendedCommand stopDownloadFileCommand)
         {
-            // Clearing is only offered while the list has entries.
+            // Clearing is only offered while the list has entries, so the offer is renewed as the
+            // list changes.
             this.ClearListCommand = new ExtendedCommand<object>(ClearFiles, () => Files.Count != 0);
+            this.Files.CollectionChanged += (sender, e) => this.ClearListCommand.RaiseCanExecuteChanged();
             this.StopDownloadFileCommand = stopDownloadFileCommand;
         }
 
@@ -106,11 +108,13 @@ namespace IRwin.ViewModel
 
         /// <summary>
         /// The counts are computed from Files, so each one must be raised again after clearing or
-        /// bound totals keep stale values.
+        /// bound totals keep stale values. The rows' index is emptied too, so a file reported
+        /// again gets a new row.
         /// </summary>
         private void ClearFiles()
         {
             this.Files.Clear();
+            this.filesDictionary.Clear();
             this.RaisePropertyChanged(nameof(this.CountFinishedFiles));
             this.RaisePropertyChanged(nameof(this.FilesProgressText));
             this.RaisePropertyChanged(nameof(this.CountFailedFiles));

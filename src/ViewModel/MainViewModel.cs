@@ -1,16 +1,21 @@
+using System;
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using IRwin.Model;
 using IRwin.Models;
 using IRwin.Models.IrwinCommunication;
+using IRwin.Views;
+using IRwin.Views.Services;
 
 namespace IRwin.ViewModel
 {
     /// <summary>
     /// The main window's view model: the selected tab and the parts each tab shows.
     /// </summary>
-    internal class MainViewModel : ViewModelBase
+    internal class MainViewModel : ViewModelBase, IStopDownloadFileCommand
     {
         private MainTabs selectedTab = SettingsModel.Default.LastTab;
 
@@ -19,6 +24,10 @@ namespace IRwin.ViewModel
             communicator.InstancesChanged += ShowInstances;
             communicator.DeviceStatusChanged += OnDeviceStatusChanged;
             communicator.NewStreamData += (sender, e) => LastReading = e.Data;
+            communicator.FilesChanged += (sender, e) => ShowFiles(e);
+            communicator.DownloadFilesProgress += OnDownloadFilesProgress;
+            communicator.DeviceStatusChanged += (sender, e) => RaiseInstrumentFileCommandsChanged();
+            ((INotifyCollectionChanged)SelectedFiles).CollectionChanged += (sender, e) => RaiseInstrumentFileCommandsChanged();
         }
 
         public MainTabs SelectedTab
@@ -179,6 +188,85 @@ namespace IRwin.ViewModel
         #endregion
 
         #region File tab: instrument files
+
+        private readonly IDeviceSettingService deviceSettingService = new DeviceSettingService();
+        private DownloadsViewModel downloads;
+        private DownloadsWindow downloadsWindow;
+        private IExtendedCommand refreshFilesCommand;
+        private IExtendedCommand downloadFilesCommand;
+        private IExtendedCommand stopDownloadFileCommand;
+        private IExtendedCommand deleteFilesCommand;
+        private IExtendedCommand deviceSettingsCommand;
+
+        /// <summary>
+        /// Follows every download; the Downloads window shows it.
+        /// </summary>
+        private DownloadsViewModel Downloads => downloads ?? (downloads = new DownloadsViewModel(this));
+
+        public IExtendedCommand RefreshFilesCommand => refreshFilesCommand ?? (refreshFilesCommand = new ExtendedCommand<object>(
+            async () => await communicator.GetFilesAsync(connectedInstance), () => DeviceStatus == DeviceStatus.Standby));
+
+        public IExtendedCommand DownloadFilesCommand => downloadFilesCommand ?? (downloadFilesCommand = new ExtendedCommand<object>(DownloadFiles, CanUseInstrumentFiles));
+
+        public IExtendedCommand StopDownloadFileCommand => stopDownloadFileCommand ?? (stopDownloadFileCommand = new ExtendedCommand<object>(
+            async () => await communicator.StopDownloadFilesAsync(connectedInstance), () => DeviceStatus == DeviceStatus.DownloadingFiles));
+
+        public IExtendedCommand DeleteFilesCommand => deleteFilesCommand ?? (deleteFilesCommand = new ExtendedCommand<object>(DeleteFiles, CanUseInstrumentFiles));
+
+        public IExtendedCommand DeviceSettingsCommand => deviceSettingsCommand ?? (deviceSettingsCommand = new ExtendedCommand<object>(
+            () => deviceSettingService.Open(communicator, connectedInstance),
+            () => DeviceStatus == DeviceStatus.Standby && deviceSettingService.CanUpdateSettings(communicator, connectedInstance)));
+
+        /// <summary>
+        /// Downloading and deleting take files chosen in the instrument's list.
+        /// </summary>
+        private bool CanUseInstrumentFiles()
+            => DeviceStatus == DeviceStatus.Standby && FileListSource == FileListSource.ConnectedIRwin && SelectedFiles.Count > 0;
+
+        private async void DownloadFiles()
+        {
+            if (SettingsModel.Default.ShowDownloadsOnDownloadStart && downloadsWindow == null)
+            {
+                downloadsWindow = new DownloadsWindow(Downloads);
+                downloadsWindow.Closed += (sender, e) =>
+                {
+                    downloadsWindow = null;
+                    Downloads.CloseAction = null;
+                };
+                downloadsWindow.Show();
+            }
+            await communicator.DownloadFilesAsync(connectedInstance, GetSelectedFiles(), Files.CurrentDownloadFolder);
+        }
+
+        private async void DeleteFiles()
+        {
+            await communicator.DeleteFilesAsync(connectedInstance, GetSelectedFiles());
+            await communicator.GetFilesAsync(connectedInstance);
+        }
+
+        /// <summary>
+        /// Each file that has arrived becomes its CSV, report or copy in the download folder; the
+        /// Downloads window follows the download and that work.
+        /// </summary>
+        private void OnDownloadFilesProgress(object sender, ProgressChangedEventArgs e)
+        {
+            Downloads.DownloadFilesProgress(sender, e);
+            var loadedFiles = ((DownloadFilesProgressInfo)e.UserState).UpdatedFiles?.Where(file => file.Status == FileStatus.STATUS_LOADED).ToList();
+            foreach (var file in loadedFiles ?? Enumerable.Empty<FileStatusInfo>())
+            {
+                IRwinModel.ParseTransmittedFile(file, file.FileStream, Files.CurrentDownloadFolder, SettingsModel.Default.LogOnlyInPpm, SettingsModel.Default.SaveWithoutHeader,
+                    new Progress<DownloadFilesProgressInfo>(info => Downloads.DownloadFilesProgress(this, new ProgressChangedEventArgs(Downloads.TransferredPercent, info))));
+            }
+        }
+
+        private void RaiseInstrumentFileCommandsChanged()
+        {
+            RefreshFilesCommand.RaiseCanExecuteChanged();
+            DownloadFilesCommand.RaiseCanExecuteChanged();
+            StopDownloadFileCommand.RaiseCanExecuteChanged();
+            DeleteFilesCommand.RaiseCanExecuteChanged();
+            DeviceSettingsCommand.RaiseCanExecuteChanged();
+        }
 
         #endregion
 
