@@ -83,7 +83,8 @@ namespace IRwin.ViewModel
 
             string version = await irwinCommunicatorModel.GetVersionAsync(instance);
             IRwinVersion deviceVersion = new IRwinVersion(version);
-            if (deviceVersion.Equals(string.Empty))
+            // An instrument that does not answer gives an empty version.
+            if (version.Equals(string.Empty))
             {
                 Result = Views.Services.DeviceSettingServiceResult.Fail;
             }

@@ -106,11 +106,13 @@ namespace IRwin.ViewModel
 
         /// <summary>
         /// The counts are computed from Files, so each one must be raised again after clearing or
-        /// bound totals keep stale values.
+        /// bound totals keep stale values. The rows' index is emptied too, so a file reported
+        /// again gets a new row.
         /// </summary>
         private void ClearFiles()
         {
             this.Files.Clear();
+            this.filesDictionary.Clear();
             this.RaisePropertyChanged(nameof(this.CountFinishedFiles));
             this.RaisePropertyChanged(nameof(this.FilesProgressText));
             this.RaisePropertyChanged(nameof(this.CountFailedFiles));
