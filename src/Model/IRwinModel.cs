@@ -613,14 +613,14 @@ namespace IRwin.Model
                     }
                     else
                     {
-                        // The 42-byte record's mode is looked up 110 higher in the mode table for
-                        // its text. ConvertCH4toString below receives the unshifted value.
+                        // The 42-byte record's mode is 110 below its place in the mode table, for its
+                        // text and for ConvertCH4toString below alike.
                         tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mo + 110).Text);
                         String ch4 = "NaN";
                         //ch4 string
                         if (!(buffer[22] == 255 && buffer[23] == 255 && buffer[24] == 255 && buffer[25] == 127))
                         {
-                            ConvertCH4toString(BitConverter.ToSingle(buffer, 22), mo, 0.0, out ch4, StreamOnlyInPpm);
+                            ConvertCH4toString(BitConverter.ToSingle(buffer, 22), mo + 110, 0.0, out ch4, StreamOnlyInPpm);
                         }
                         tmp += String.Format("{0}{1}", lrs, ch4);
                         tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 26));

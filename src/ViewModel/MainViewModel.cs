@@ -52,10 +52,6 @@ namespace IRwin.ViewModel
             SearchDevices();
         }
 
-        public override void Dispose()
-        {
-        }
-
         #region Stream tab
 
         private readonly IrwinCommunicatorModel communicator = IrwinCommunicatorModel.NewInstance();
@@ -513,10 +509,6 @@ namespace IRwin.ViewModel
                 System.Diagnostics.Process.Start(pdf);
             }
         }
-
-        #endregion
-
-        #region Settings and faults
 
         #endregion
     }

@@ -85,10 +85,12 @@ namespace IRwin.Tests
         [Fact]
         public void BinaryLogsOfBothRecordSizes()
         {
-            // 42 bytes: the gases as floats, CH4 in ppm and shown in vol% from 995 ppm on.
-            var shortRecords = Parse("OLD0001.LOG", BinaryLog("1.01.32", Record(0, w => { foreach (var gas in new[] { 2000f, 0.5f, 20.9f, 1f, 2f }) w.Write(gas); })));
+            // 42 bytes: the mode 110 below its place in the mode table (16: EX), the gases as
+            // floats, CH4 in ppm and shown in %LEL in EX mode (11000 ppm = 1.1 vol% = 25 %LEL).
+            var shortRecords = Parse("OLD0001.LOG", BinaryLog("1.01.32", Record(16, w => { foreach (var gas in new[] { 11000f, 0.5f, 20.9f, 1f, 2f }) w.Write(gas); })));
             Assert.Equal("777", shortRecords.FileHeader.SerialNumber);
-            AssertRow(shortRecords.Rows.Single(), 0.2, IRwinModel.UNITS.VOL_PERCENT);
+            AssertRow(shortRecords.Rows.Single(), 25, IRwinModel.UNITS.PERCENT_LEL);
+            Assert.Equal(IRwin_MODES.IRW_EX, shortRecords.Rows.Single().Mode);
 
             // 53 bytes, written by software 1.02.40 and 1.03.87: a unit byte (1 = ppm), then the
             // gases as 5-character texts.

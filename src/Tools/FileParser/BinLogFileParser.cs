@@ -78,7 +78,8 @@ namespace IRwin.Tools.FileParser {
 		}
 
 		private static IRwinLogRow StructToRow(ShortRow rowStruct) {
-			var mode = (IRwin_MODES)rowStruct.IRwinMode;
+			// A 42-byte record's mode is 110 below its place in the mode table (as IRwinModel's CSV writer reads it).
+			var mode = (IRwin_MODES)rowStruct.IRwinMode + 110;
 			var unit = IRwinModel.UNITS.PPM;
 			// A true return marks a percent text, %LEL or vol% as the mode decides; otherwise the
 			// unit stays ppm, and the converted text becomes the CH4 value.
