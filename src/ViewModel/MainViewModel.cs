@@ -26,7 +26,6 @@ namespace IRwin.ViewModel
             communicator.NewStreamData += (sender, e) => LastReading = e.Data;
             communicator.FilesChanged += (sender, e) => ShowFiles(e);
             communicator.DownloadFilesProgress += OnDownloadFilesProgress;
-            communicator.DeviceStatusChanged += (sender, e) => RaiseInstrumentFileCommandsChanged();
             ((INotifyCollectionChanged)SelectedFiles).CollectionChanged += (sender, e) => RaiseInstrumentFileCommandsChanged();
         }
 
@@ -142,6 +141,7 @@ namespace IRwin.ViewModel
             DisconnectCommand.RaiseCanExecuteChanged();
             StartStreamCommand.RaiseCanExecuteChanged();
             StopStreamCommand.RaiseCanExecuteChanged();
+            RaiseInstrumentFileCommandsChanged();
         }
 
         #endregion
