@@ -903,7 +903,9 @@ namespace IRwin.Model
                 IrwinLogger.Get().Trace("Test parse: " + fileDetails.FileName);
                 iRwinFile = IRwinFileParser.ParseFile(fileDetails, inPutStream);
             }
-            catch (FormatException e)
+            // The parser also refuses a row shape it has no layout for (a missing key or a short row)
+            // and a log without a log data version.
+            catch (Exception e) when (e is FormatException || e is KeyNotFoundException || e is IndexOutOfRangeException || e is InvalidOperationException)
             {
                 IrwinLogger.Get().Warn("Parse failure in parser for creating new data structure for file viewer. Message: " + e.Message);
                 //display of file in viewer will not work
@@ -971,8 +973,9 @@ namespace IRwin.Model
             // calls below.
             if (!corrupt)
             {
-                // Add techinical data to all but binary files
-                if ((outFileName.Contains(INDICATOR_LOG_GC) || outFileName.Contains(INDICATOR_FNC_TEST_GC)) && !outFileName.Contains(INDICATOR_BIN))
+                // Add techinical data to all but binary files. The downloaded file's name decides,
+                // as above: a function test's outFileName is by now the report's full path.
+                if ((fileDetails.FileName.Contains(INDICATOR_LOG_GC) || fileDetails.FileName.Contains(INDICATOR_FNC_TEST_GC)) && !fileDetails.FileName.Contains(INDICATOR_BIN))
                 {
                     // For GC files the PDF is produced on a worker thread from a name without an
                     // extension. The CSV is saved only in production mode.
@@ -987,7 +990,7 @@ namespace IRwin.Model
                         IrwinLogger.Get().Info("prodMode is activated. All written to '" + savePath + "'.");
                     }
                 }
-                else if (!outFileName.Contains(INDICATOR_FNC_TEST)) // All other formats get saved in ParseFncTests
+                else if (!fileDetails.FileName.Contains(INDICATOR_FNC_TEST)) // All other formats get saved in ParseFncTests
                 {
                     // An empty string from SaveFile is treated as a failed save.
                     if (FileUtil.SaveFile(outPutStream.ToArray(), outFileName, path) != String.Empty)

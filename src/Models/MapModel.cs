@@ -239,10 +239,13 @@ namespace IRwin.Models
                             else
                             {
                                 // CopyValuesTo runs before max is reset, so the kept point carries
-                                // the peak of the stretch it closes.
-                                max.CopyValuesTo(cur);
+                                // the peak of the stretch it closes. The kept point is a copy (its
+                                // row, GPS status and position), so the measurement's own points
+                                // stay as they were read.
+                                var kept = new DataPoint(cur.Row) { GpsStatus = cur.GpsStatus, Satellites = cur.Satellites, Latitude = cur.Latitude, Longitude = cur.Longitude, Altitude = cur.Altitude };
+                                max.CopyValuesTo(kept);
                                 max = null;
-                                result.Add(cur);
+                                result.Add(kept);
                             }
                         }
                     }

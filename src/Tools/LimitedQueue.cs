@@ -178,9 +178,15 @@ namespace IRwin.Tools
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItem));
         }
 
+        /// <summary>
+        /// One notice per dropped item at its place in the queue: the oldest were at the front and
+        /// removedItems holds them newest first, so the last one is at index 0.
+        /// </summary>
         private void NotifyCollectionItemRemoved(ICollection<T> removedItems)
         {
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItems));
+            int index = removedItems.Count;
+            foreach (T removedItem in removedItems)
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItem, --index));
         }
 
         private void NotifyCollectionReset()

@@ -336,7 +336,8 @@ namespace IRwin.ViewModel
                 }
                 new Views.FileViewerWindow(new FileViewerViewModel(parsed)).Show();
             }
-            catch (System.FormatException e)
+            // A parser refusal of a row shape or header it has no layout for shows like a FormatException.
+            catch (System.Exception e) when (e is System.FormatException || e is System.Collections.Generic.KeyNotFoundException || e is System.IndexOutOfRangeException || e is System.InvalidOperationException)
             {
                 dialogService.ShowError(Properties.strings.dlg_header_error, e.Message);
             }

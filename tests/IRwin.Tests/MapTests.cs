@@ -145,6 +145,12 @@ namespace IRwin.Tests
 
             Assert.Equal(new[] { 1, 4, 5 }, MapSamples.Rows(kept));
             Assert.Equal(500, kept[1].Ch4InPPM);
+
+            // The survey's own points keep their readings and times, so a second pass gives the same.
+            Assert.Equal(new double?[] { 5, 5, 500, 5, 5, 7, 5 }, points.Select(dp => dp.Ch4InPPM));
+            Assert.Equal(Enumerable.Range(0, 7), points.Select(dp => dp.DateTime.Second));
+            var again = MapModel.FilterOutAboveSpeed(points, 50);
+            Assert.Equal(kept.Select(dp => (dp.Row, dp.Ch4InPPM, dp.DateTime)), again.Select(dp => (dp.Row, dp.Ch4InPPM, dp.DateTime)));
         }
 
         [Fact]
