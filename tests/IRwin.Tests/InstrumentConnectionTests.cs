@@ -47,10 +47,13 @@ namespace IRwin.Tests
             // A line that is no reading is passed over.
             instrument.Send("$DONE\r\nS1NOREADING\r\n");
             bool stopped = false;
-            // Mode 1 counts from the measuring modes: bar hole, whose readings are in vol%.
-            Task playing = instrument.Play(() => { while (!stopped) { instrument.Send(StreamLine(25000f, 0.4f, 1)); Thread.Sleep(20); } });
+            // Mode 1 counts from the measuring modes: bar hole, whose readings are in vol%; EX
+            // readings are in %LEL.
+            int exMode = (int)IRwin_MODES.IRW_EX - 110;
+            Task playing = instrument.Play(() => { while (!stopped) { instrument.Send(StreamLine(25000f, 0.4f, 1) + StreamLine(11000f, 0.4f, exMode)); Thread.Sleep(20); } });
 
             Assert.True(readings.TryTake(out TimeValue reading, 5000));
+            Assert.True(readings.TryTake(out TimeValue exReading, 5000));
             Task stopping = communicator.StopStreamAsync(instance);
             Assert.Equal("STOPSTREAM", instrument.ReadCommand());
             stopped = true;
@@ -63,6 +66,49 @@ namespace IRwin.Tests
             Assert.Equal(2.5.ToString("0.0") + " vol%", reading.ValueWithUnit);
             Assert.Equal(0.4.ToString("0.0"), reading.CO2Offset);
             Assert.Equal(IRWinModes.Get(IRwin_MODES.IRW_BHOLE).Text, reading.Mode);
+            Assert.Equal(11000, exReading.Value);
+            Assert.Equal("25 %LEL", exReading.ValueWithUnit);
+            Assert.Equal(IRWinModes.Get(IRwin_MODES.IRW_EX).Text, exReading.Mode);
+        }
+
+        [Fact]
+        public async Task DisconnectWhileStreamingEndsTheStreamAndStaysOffline()
+        {
+            var communicator = IrwinCommunicatorModel.NewInstance();
+            var (instance, instrument) = await PlayedInstrument.ConnectFtdi(communicator, "DISCONNECT");
+            var readings = new BlockingCollection<TimeValue>();
+            communicator.NewStreamData += (sender, e) => readings.Add(e.Data);
+            Task streaming = communicator.StartStreamAsync(instance);
+            Assert.Equal("STARTSTREAM", instrument.ReadCommand());
+            instrument.Send("$DONE\r\nS1NOREADING\r\n" + StreamLine(25000f, 0.4f, 1));
+            Assert.True(readings.TryTake(out _, 5000));
+
+            Task answer = instrument.Play(() => instrument.Answer("STOPSTREAM"));
+            await communicator.DisconnectAsync(instance);
+            await answer;
+
+            Assert.Same(streaming, await Task.WhenAny(streaming, Task.Delay(5000)));
+            Assert.False(instance.IsConnected);
+            Assert.Equal(DeviceStatus.Offline, communicator.Status);
+        }
+
+        [Fact]
+        public async Task InstrumentSilentAtTheStreamsStartLeavesStartingStream()
+        {
+            var communicator = IrwinCommunicatorModel.NewInstance();
+            var (instance, instrument) = await PlayedInstrument.ConnectFtdi(communicator, "SILENT");
+            var statuses = new BlockingCollection<DeviceStatus>();
+            communicator.DeviceStatusChanged += (sender, e) => statuses.Add(e.Status);
+
+            // Not awaited: the fault registered after the report goes to the Faults window's
+            // queues, which need WPF.
+            _ = communicator.StartStreamAsync(instance);
+
+            Assert.Equal("STARTSTREAM", instrument.ReadCommand());
+            Assert.True(statuses.TryTake(out DeviceStatus starting, 5000));
+            Assert.Equal(DeviceStatus.StartingStream, starting);
+            Assert.True(statuses.TryTake(out DeviceStatus after, 5000));
+            Assert.NotEqual(DeviceStatus.StartingStream, after);
         }
 
         [Fact]

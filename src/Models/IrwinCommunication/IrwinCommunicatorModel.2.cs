@@ -137,7 +137,8 @@ namespace IRwin.Models.IrwinCommunication
                 // Disconnect without notify it, could be troubles
                 IrwinLogger.Get().Trace($"Stopping streaming before disconnect.");
                 // Stops the device's stream before the link is closed, so the device is not left
-                // streaming.
+                // streaming, and cancels the stream loop as StopStreamAsync does.
+                streamSource.Cancel();
                 await instance.StopStreamAsync();
             }
 

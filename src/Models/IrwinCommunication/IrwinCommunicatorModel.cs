@@ -452,12 +452,12 @@ namespace IRwin.Models.IrwinCommunication
                     return;
                 }
 
-                // A missing done response closes the client without sending a Fail report to the
-                // listener.
+                // A missing done response closes the client and reports the failure before it is
+                // recorded as a fault.
                 if (!IsNextLine(CommUtil.IsDoneResponse))
                 {
                     CloseClient();
-
+                    progress.Report(StreamProgressInfo.Fail());
                     FaultModel.RegisterFault(FaultPart.COM_STREAM, FaultType.DEVICE_NOT_RESPONDING,
                         "Failed to read line from IRwin after start stream.");
                     return;
@@ -505,18 +505,26 @@ namespace IRwin.Models.IrwinCommunication
                                 idleMode + 110,
                                 0,
                                 out string ch4String, onlyPpm);
+                            // ConvertCH4toString also returns true for the %LEL text of the EX
+                            // modes, which it gives unless only ppm is asked for.
+                            bool isLel = !onlyPpm && (idleMode + 110 == IRwin_MODES.IRW_EX || idleMode + 110 == IRwin_MODES.IRW_EX_TOX);
                             double ch4 = 0;
                             // The converted text is parsed back into a number. If parsing fails,
                             // ch4 stays 0.
                             double.TryParse(ch4String, out ch4);
-                            if (isVolume)
+                            if (isLel)
+                            {
+                                // A %LEL text's numeric value is the reading in ppm.
+                                ch4 = (double)dataCh4;
+                            }
+                            else if (isVolume)
                             {
                                 // A vol% result is scaled to ppm for the numeric value, since 1
                                 // vol% equals 10000 ppm. The display string keeps the vol% unit.
                                 ch4 *= 10000;
                             }
 
-                            ch4String += isVolume ? " vol%" : " ppm";
+                            ch4String += isLel ? " %LEL" : isVolume ? " vol%" : " ppm";
                             progress.Report(StreamProgressInfo.From(new NewSensorDataEventArgs(DateTime.Now, ch4, ch4String, $"{IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CO2):0.0}", IRWinModes.Get(idleMode + 110).Text)));
                         }
                         else
@@ -527,8 +535,9 @@ namespace IRwin.Models.IrwinCommunication
                     else
                     {
                         // A failed read reopens the stream and still counts as an error, so a
-                        // device that never answers ends the loop after 11 tries.
-                        TryOpenStream();
+                        // device that never answers ends the loop after 11 tries. Once the stream
+                        // is cancelled nothing is reopened.
+                        if (!token.IsCancellationRequested) TryOpenStream();
                         errorCount++;
                     }
                 }
