@@ -151,9 +151,10 @@ namespace IRwin.Tools
             if (!FileExist(filename))
                 return false;
 
+            Image img = null;
             try
             {
-                var img = Image.FromFile(filename);
+                img = Image.FromFile(filename);
                 ValidationUtil.RequireNonNull(img);
 
                 ValidationUtil.RequireNonNull(img.RawFormat);
@@ -168,6 +169,7 @@ namespace IRwin.Tools
             }
             catch (Exception)
             {
+                img?.Dispose();
                 return false;
             }
         }

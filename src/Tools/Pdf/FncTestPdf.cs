@@ -498,9 +498,9 @@ namespace IRwin.Tools.Pdf
                     // becomes 0.24.
                     return string.Format(Properties.strings.pdf_ft_vol_percentage_format, Math.Round(value / 10000d, 2));
                 case GasType.O2:
-                    // O2 is formatted without dividing by 10000, unlike Co2 and Ch4, so the stored
-                    // value is printed as is.
-                    return string.Format(Properties.strings.pdf_ft_vol_percentage_format, Math.Round(value, 1));
+                    // O2 is held in thousandths of a percent and shown as % vol with one decimal.
+                    // Example: 20300 becomes 20.3.
+                    return string.Format(Properties.strings.pdf_ft_vol_percentage_format, Math.Round(value / 1000d, 1));
                 case GasType.H2S:
                     return string.Format(Properties.strings.pdf_ppm_format, Math.Round(value, 1));
                 case GasType.Co:
@@ -522,8 +522,9 @@ namespace IRwin.Tools.Pdf
         {
             string fontName = Enum.GetName(typeof(FontType), textInfo.Type);
             // The font is looked up by the enum member's name, so FontType names must match
-            // installed font family names. The Font is not disposed.
-            int measureWidth = TextRenderer.MeasureText(text, new Font(fontName, textInfo.Size)).Width;
+            // installed font family names.
+            using var font = new Font(fontName, textInfo.Size);
+            int measureWidth = TextRenderer.MeasureText(text, font).Width;
             // The measured pixel width is compared against a fixed 375-unit page width. Text wider
             // than 375 gives a negative start position.
             const float pageWidth = 375;

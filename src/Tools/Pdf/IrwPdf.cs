@@ -51,11 +51,12 @@ namespace IRwin.Tools.Pdf
             PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
             pngBitmapEncoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
 
-            // The stream stays open because a GDI+ image made from a stream needs it; the copy
-            // into a new Bitmap gives an image that does not depend on it.
-            MemoryStream memoryStream = new MemoryStream();
+            // A GDI+ image made from a stream needs it while it lives; the copy into a new Bitmap
+            // gives an image that does not depend on either, so both are released here.
+            using MemoryStream memoryStream = new MemoryStream();
             pngBitmapEncoder.Save(memoryStream);
-            return new Bitmap(System.Drawing.Image.FromStream(memoryStream));
+            using System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
+            return new Bitmap(image);
         }
 
         #region builder and constructor

@@ -56,23 +56,13 @@ namespace IRwin.Tools.Pdf.Data
         public double Temperature
         {
             get => temperature;
-            // Every value assigned is stored 10 lower, so setting 35 reads back as 25; assigning a
-            // value read from here shifts it again.
-            set => temperature = value - 10;
+            set => temperature = value;
         }
 
         public double Ch4Value
         {
             get => ch4Value;
-            set
-            {
-                // Values of 1000 or less are ignored and the previous value stays, so a fresh
-                // instance keeps 0 until a value above 1000 arrives.
-                if (value > 1000)
-                {
-                    ch4Value = value;
-                }
-            }
+            set => ch4Value = value;
         }
 
         public int Ch4Peak { get; set; }

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace IRwin.Tools.Pdf.Util
@@ -73,7 +74,7 @@ namespace IRwin.Tools.Pdf.Util
         {
             var decimalSeparator =
                 Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-            var webClient = new WebClient();
+            using var webClient = new WebClient();
             var mapParams = new Dictionary<string, string>
             {
                 {
@@ -127,10 +128,10 @@ namespace IRwin.Tools.Pdf.Util
                     addressParams.Add("location",
                         latitude.ToString().Replace(decimalSeparator, '.') + "," +
                         longitude.ToString().Replace(decimalSeparator, '.'));
-                    var jsonData = webClient.DownloadString("http://www.mapquestapi.com/geocoding/v1/reverse?" +
+                    var jsonData = webClient.DownloadString("https://www.mapquestapi.com/geocoding/v1/reverse?" +
                                                             addressParams.ToQueryString());
-                    // Takes the street of the first location of the first result; an empty results
-                    // list throws an exception that is not caught here.
+                    // Takes the street of the first location of the first result; no result or
+                    // location, or a body that is not JSON, is a failed request.
                     streetName = JObject.Parse(jsonData)["results"].First["locations"].First["street"].ToString();
 
                     mapParams.Add("center", latitude.ToString().Replace(decimalSeparator, '.') + "," +
@@ -140,7 +141,7 @@ namespace IRwin.Tools.Pdf.Util
                     mapParams.Add("banner", "(" + Math.Round(latitude, 4).ToString().Replace(decimalSeparator, '.') +
                                             "," + Math.Round(longitude, 4).ToString().Replace(decimalSeparator, '.') +
                                             ")|2A4678");
-                    bytes = webClient.DownloadData("http://www.mapquestapi.com/staticmap/v5/map?" +
+                    bytes = webClient.DownloadData("https://www.mapquestapi.com/staticmap/v5/map?" +
                                                    mapParams.ToQueryString());
                 }
                 catch (WebException)
@@ -152,6 +153,14 @@ namespace IRwin.Tools.Pdf.Util
                     success = false;
                 }
                 catch (ArgumentNullException)
+                {
+                    success = false;
+                }
+                catch (NullReferenceException)
+                {
+                    success = false;
+                }
+                catch (JsonReaderException)
                 {
                     success = false;
                 }
