@@ -43,10 +43,14 @@ namespace IRwin.Controls
 
         /// <summary>
         /// Subscribes only when the new list raises change notifications; a plain IList is written
-        /// to but never read back.
+        /// to but never read back. The list it replaces no longer alters the selection.
         /// </summary>
         private static void ExtendedSelectedItemsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is INotifyCollectionChanged oldItems)
+            {
+                oldItems.CollectionChanged -= (d as ExtendedListBox).ExtendedListBox_CollectionChanged;
+            }
             if (e.NewValue is INotifyCollectionChanged)
             {
                 (e.NewValue as INotifyCollectionChanged).CollectionChanged += (d as ExtendedListBox).ExtendedListBox_CollectionChanged;
@@ -155,6 +159,7 @@ namespace IRwin.Controls
                 }
             }
 
+            base.OnSelectionChanged(e);
         }
     }
 }

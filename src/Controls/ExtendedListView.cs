@@ -51,7 +51,12 @@ namespace IRwin.Controls
 			DependencyPropertyChangedEventArgs e)
 		{
 			// Only collections that raise change notifications can push selection changes back
-			// into the view. A plain IList is filled from OnSelectionChanged only.
+			// into the view. A plain IList is filled from OnSelectionChanged only. The list it
+			// replaces no longer alters the selection.
+			if (e.OldValue is INotifyCollectionChanged oldItems)
+			{
+				oldItems.CollectionChanged -= (d as ExtendedListView).ExtendedListView_CollectionChanged;
+			}
 			if (e.NewValue is INotifyCollectionChanged)
 			{
 				(e.NewValue as INotifyCollectionChanged).CollectionChanged +=
@@ -163,6 +168,8 @@ namespace IRwin.Controls
                     }
                 }
             }
+
+            base.OnSelectionChanged(e);
         }
     }
 }

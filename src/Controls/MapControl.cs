@@ -146,9 +146,8 @@ namespace IRwin.Controls
             if (mapControl.IsLoaded)
             {
                 mapControl.ReloadMap();
-                // Runs only after the control is loaded. A MapCreatedCommand must be bound at that
-                // point, because Execute is called on it without a check.
-                mapControl.MapCreatedCommand.Execute(mapControl);
+                // Runs only after the control is loaded, and only when a MapCreatedCommand is bound.
+                mapControl.MapCreatedCommand?.Execute(mapControl);
             }
         }
 
@@ -175,7 +174,7 @@ namespace IRwin.Controls
                 });
             }
 
-            if (routes != null)
+            if (routes != null && routes.Count > 0)
             {
                 routes.ForEach(route =>
                 {
@@ -183,7 +182,8 @@ namespace IRwin.Controls
                 });
 
                 // Every route needs at least one point, because Min/Max throw on an empty
-                // sequence. The map centres on the bounding box of all points.
+                // sequence; an empty list leaves the map where it is. The map centres on the
+                // bounding box of all points.
                 double minLat = routes.Min(r => r.Points.Min(p => p.Lat));
                 double maxLat = routes.Max(r => r.Points.Max(p => p.Lat));
                 double minLong = routes.Min(r => r.Points.Min(p => p.Lng));
