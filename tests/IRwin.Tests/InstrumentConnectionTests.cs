@@ -9,6 +9,7 @@ using InTheHand.Net;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 using IRwin.Model;
+using IRwin.Model.IRwinFiles;
 using IRwin.Models.IrwinCommunication;
 using Xunit;
 
@@ -150,6 +151,15 @@ namespace IRwin.Tests
                 Assert.False(instance.IsConnected);
                 Assert.Equal(DeviceStatus.Offline, communicator.Status);
             }
+        }
+
+        [Fact]
+        public void VersionsCompareByTheNumberOfEachPart()
+        {
+            // The instrument's version is held against the least supported one, written with
+            // leading zeros.
+            Assert.True(new IRwinVersion(4, 1, 2) > IRwinVersion.LEAST_SUPPORTED_VERSION);
+            Assert.Equal(0, new IRwinVersion(4, 1, 1).CompareTo(IRwinVersion.LEAST_SUPPORTED_VERSION));
         }
     }
 }

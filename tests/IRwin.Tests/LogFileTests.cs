@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -80,6 +81,10 @@ namespace IRwin.Tests
             Assert.Equal("CH4", viewer.MiscExtraHeaderFields["Selected gas"].Value);
             Assert.Equal("2021-01-01", viewer.LastCalibrationHeaderFields.Values.Single().Value);
             Assert.Equal(55.5, viewer.Rows.Single().Latitude);
+
+            // A header of the required fields alone is enough.
+            var plain = Parse("IRW0005.LOG", Text("0004\nNORTADEX IRwin;Tester\nS/N:;12345\nSoftware version:;4.05.01\nSelected gas:;CH4\n", Row(AboveGroundRow)));
+            AssertRow(plain.Rows.Single(), 12, IRwinModel.UNITS.PPM);
         }
 
         [Fact]
@@ -93,14 +98,24 @@ namespace IRwin.Tests
             Assert.Equal(IRwin_MODES.IRW_EX, shortRecords.Rows.Single().Mode);
 
             // 53 bytes, written by software 1.02.40 and 1.03.87: a unit byte (1 = ppm), then the
-            // gases as 5-character texts.
-            var longRecords = Parse("MID0001.LOG", BinaryLog("1.02.40", Record(111, w =>
+            // gases as 5-character texts with a decimal point, read the same in a decimal-comma
+            // culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                w.Write((byte)1);
-                foreach (var gas in new[] { "12", "0.5", "20.9", "0", "0", "1.0" }) w.Write(Encoding.ASCII.GetBytes(gas.PadRight(5, '\0')));
-            })));
-            AssertRow(longRecords.Rows.Single(), 12, IRwinModel.UNITS.PPM);
-            Assert.Equal(1.0, longRecords.Rows.Single().DataCells[IRwinLogFile.DATA_COLUMNS.C2H6]);
+                var longRecords = Parse("MID0001.LOG", BinaryLog("1.02.40", Record(111, w =>
+                {
+                    w.Write((byte)1);
+                    foreach (var gas in new[] { "12", "0.5", "20.9", "0", "0", "1.5" }) w.Write(Encoding.ASCII.GetBytes(gas.PadRight(5, '\0')));
+                })));
+                AssertRow(longRecords.Rows.Single(), 12, IRwinModel.UNITS.PPM);
+                Assert.Equal(1.5, longRecords.Rows.Single().DataCells[IRwinLogFile.DATA_COLUMNS.C2H6]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -120,12 +135,23 @@ namespace IRwin.Tests
             AssertRow(file.Rows[0], 25, IRwinModel.UNITS.PERCENT_LEL);
             Assert.Equal(GpsStatus.FIX_3D, file.Rows[0].GpsFix.Status);
             Assert.Equal(IRwin_MODES.IRW_EX, file.Rows[0].Mode);
+
+            // The column line in capitals gives the same rows.
+            var upper = Parse("12345_20210305_0000_IRW0012.csv", Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(((MemoryStream)args[4]).ToArray()).Replace("Date", "DATE")));
+            Assert.Equal(3, upper.Rows.Count);
+            AssertRow(upper.Rows[0], 25, IRwinModel.UNITS.PERCENT_LEL);
         }
 
         [Fact]
         public void RowWithWrongCrcIsLeftOut()
         {
-            var file = Parse("IRW0003.LOG", Text(TextHeader, Row(AboveGroundRow), AboveGroundRow + "*0000\r\n"));
+            var content = Text(TextHeader, Row(AboveGroundRow), AboveGroundRow + "*0000\r\n");
+            var first = new MemoryStream(content);
+            IRwinFileParser.ParseFile(Details("IRW0003.LOG", content), first);
+            first.Dispose();
+
+            // Opened again, the file is read from its new stream.
+            var file = Parse("IRW0003.LOG", content);
 
             Assert.Single(file.Rows);
         }

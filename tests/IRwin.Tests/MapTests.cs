@@ -97,6 +97,12 @@ namespace IRwin.Tests
             Assert.Equal(25000, points[4].Ch4InPPM);
             Assert.Equal(new[] { true, true, true, false, false, true, true, true }, points.Select(dp => dp.IsGpsStatusFixed()));
 
+            // The column line in capitals gives the same separator and points.
+            string upperCsv = Path.Combine(folder, "upper.csv");
+            File.WriteAllText(upperCsv, File.ReadAllText(csv).Replace("Date;Time", "DATE;TIME"));
+            var upper = Measurements.ParseFormat(Measurements.NewClassifier(upperCsv).GetFormat(), new DataPointProducer());
+            Assert.Equal(points.Select(dp => (dp.Row, dp.Ch4InPPM)), upper.Select(dp => (dp.Row, dp.Ch4InPPM)));
+
             // As MapModel.UpdateRoutes splits it: a solid run, then a dashed gap to the next fix
             // (row 10, the first fix after the gap, is left out by the speed filter).
             var segments = MapModel.GetSegments(MapModel.FilterOutAboveSpeed(points, 50));

@@ -39,10 +39,9 @@ namespace IRwin.Model.IRwinFiles
         private readonly ISet<string> requiredKeys;
 
         /// <summary>
-        /// Proper subset: production needs at least one field beyond all required keys, so fields
-        /// exactly equal to the required set cannot produce.
+        /// Production needs every required key among the fields; further fields may be present.
         /// </summary>
-        public bool CanProduce => requiredKeys.IsProperSubsetOf(this.Fields.Keys);
+        public bool CanProduce => requiredKeys.IsSubsetOf(this.Fields.Keys);
         public Dictionary<string, string> Fields { get; } = new Dictionary<string, string>();
 
         /// <summary>

@@ -92,13 +92,16 @@ namespace IRwin.Model.IRwinFiles
             if (this.Equals((object)otherVersion))
                 return 0;
 
-            // Parts are checked from major to patch, and the first differing part decides: 4.05.99
-            // sorts before 4.06.01 because minor 05 is less than 06.
+            // Parts are checked from major to patch, and the first part that differs in number
+            // decides: 4.05.99 sorts before 4.06.01 because minor 05 is less than 06, and 4.1.2
+            // after 4.01.01 because the minors 1 and 01 are equal.
             for(int i = 0; i < versionParts.Length; i++)
             {
                 if(!Equals(versionParts[i], otherVersion.versionParts[i]))
                 {
-                    return CompareVersionPart(versionParts[i], otherVersion.versionParts[i]);
+                    int partOrder = CompareVersionPart(versionParts[i], otherVersion.versionParts[i]);
+                    if (partOrder != 0)
+                        return partOrder;
                 }
             }
             IrwinLogger.Get().Info($"No difference found between versions after a equals check, this version: '{this.ToString()}' other version: '{otherVersion.ToString()}'");

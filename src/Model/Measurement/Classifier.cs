@@ -48,7 +48,7 @@ namespace IRwin.Model.Measurement
             while (!streamReader.EndOfStream && !foundSeperator)
             {
                 string line = streamReader.ReadLine();
-                if (line != null && line.Contains(SeparatorAfter) && DateTimeRegex.IsMatch(line))
+                if (line != null && line.IndexOf(SeparatorAfter, System.StringComparison.OrdinalIgnoreCase) >= 0 && DateTimeRegex.IsMatch(line))
                 {
                     // The separator is the single character right after "Date" on the header line;
                     // without such a line the culture's list separator is used.

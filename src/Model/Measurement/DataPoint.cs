@@ -59,7 +59,10 @@ namespace IRwin.Model.Measurement
                 {
                     var thisCoord = new GeoCoordinate(Latitude.Value, Longitude.Value, Altitude.Value);
                     var otherCoord = new GeoCoordinate(other.Latitude.Value, other.Longitude.Value, other.Altitude.Value);
-                    return thisCoord.GetDistanceTo(otherCoord);
+                    // GetDistanceTo measures on the surface; the climb is added to it.
+                    var surface = thisCoord.GetDistanceTo(otherCoord);
+                    var climb = Altitude.Value - other.Altitude.Value;
+                    return Math.Sqrt(surface * surface + climb * climb);
                 }
                 else
                 {

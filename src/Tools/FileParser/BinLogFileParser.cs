@@ -3,6 +3,7 @@ using IRwin.Model.IRwinFiles;
 using IRwin.Models.IrwinCommunication;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -130,9 +131,9 @@ namespace IRwin.Tools.FileParser {
 		}
 
 		private static double ParseFloatString(string raw) {
-			// Text fields are padded with NUL or spaces, and parsing uses the current culture's
-			// number format.
-			if (double.TryParse(raw.Trim('\0', ' '), out var res)) {
+			// Text fields are padded with NUL or spaces, and the instrument writes a decimal point
+			// whatever the culture.
+			if (double.TryParse(raw.Trim('\0', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out var res)) {
 				return res;
 			}
 			throw new FormatException("No valid floating point value in string: '" + raw + "'");

@@ -40,7 +40,7 @@ namespace IRwin.Tools.FileParser
             // A row is data only if its cell count equals the number of header columns. This also
             // filters out the separator declaration line.
             return fileFormat.HeaderColumnIndexes().Count == cells.Length
-                   && !cells[0].Contains(CSVPreParser.SeparatorAfter);
+                   && cells[0].IndexOf(CSVPreParser.SeparatorAfter, StringComparison.OrdinalIgnoreCase) < 0;
         }
 
 

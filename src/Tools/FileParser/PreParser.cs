@@ -8,15 +8,15 @@ namespace IRwin.Tools.FileParser
     class PreParser
     {
         /// <summary>
-        /// Cached per FileDetails for the process lifetime, so a second call with equal details
-        /// returns the parser bound to the first stream.
+        /// Cached per FileDetails for the process lifetime; a call with equal details and another
+        /// stream gets a new parser bound to that stream.
         /// </summary>
         private static readonly Dictionary<FileDetails, APreParser> preParsers = new Dictionary<FileDetails, APreParser>();
 
 
         public static APreParser GetParser(FileDetails details, System.IO.Stream fileStream)
         {
-            if (preParsers.ContainsKey(details))
+            if (preParsers.ContainsKey(details) && preParsers.GetValue(details)?.fileStream == fileStream)
             {
                 return preParsers.GetValue(details);
             }
@@ -32,7 +32,7 @@ namespace IRwin.Tools.FileParser
                 preParser = new StringMarkerPreParser(details, fileStream, DEFAULT_HEADER_START, DEFAULT_HEADER_END);
             }
 
-            preParsers.Add(details, preParser);
+            preParsers[details] = preParser;
             return preParser;
         }
 
@@ -53,7 +53,7 @@ namespace IRwin.Tools.FileParser
     abstract class APreParser
     {
         protected FileDetails fileDetails;
-        protected System.IO.Stream fileStream;
+        protected internal System.IO.Stream fileStream;
 
         protected bool initilized;
 
@@ -188,7 +188,7 @@ namespace IRwin.Tools.FileParser
 
         protected override int SearchLength => 200;
 
-        protected override int HeaderEndMarkerLength => 0;
+        protected override int HeaderEndMarkerLength { get; set; }
 
         protected override int FindStartOfHeader(string headerText) => headerText.IndexOf(PreParser.DEFAULT_HEADER_START);
 
@@ -235,10 +235,10 @@ namespace IRwin.Tools.FileParser
             while (!reader.EndOfStream)
             {
                 var line = reader.ReadLine();
-                if (line != null && line.Contains(SeparatorAfter) && DateTimeRegex.IsMatch(line))
+                if (line != null && line.IndexOf(SeparatorAfter, System.StringComparison.OrdinalIgnoreCase) >= 0 && DateTimeRegex.IsMatch(line))
                 {
                     // Takes the single character right after "Date", e.g. ";" in "Date;Time".
-                    Separator = line.Substring(line.IndexOf(SeparatorAfter) + SeparatorAfter.Length, 1);
+                    Separator = line.Substring(line.IndexOf(SeparatorAfter, System.StringComparison.OrdinalIgnoreCase) + SeparatorAfter.Length, 1);
                     return;
                 }
             }

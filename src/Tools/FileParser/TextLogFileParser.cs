@@ -348,7 +348,10 @@ namespace IRwin.Tools.FileParser
             if (fileStream.Length > int.MaxValue)
                 throw new FormatException("File size to big, not implemented handeling of really big files.");
             byte[] bytes = new byte[fileStream.Length - fileStream.Position];
-            fileStream.Read(bytes, 0, bytes.Length);
+            // A stream may hand over fewer bytes than asked for in one read.
+            int read = 0, count;
+            while (read < bytes.Length && (count = fileStream.Read(bytes, read, bytes.Length - read)) > 0)
+                read += count;
             // The body is decoded as UTF-8.
             return Encoding.UTF8.GetString(bytes);
         }
