@@ -314,7 +314,7 @@ namespace IRwin.Model
                         ch4_val = Math.Floor((ch4_val / 10) + 0.5) * 10;
                         gas_unit_to_use = (int)GAS_UNIT.PPM;
                     }
-                    else if (ch4_val < 44000)
+                    else if (ch4_val < 44250)
                     {
                         ch4_val_per = "F1";
                         ch4_val_per_double = Math.Floor((ch4_val / 1000) + 0.5) / 10;
@@ -322,8 +322,7 @@ namespace IRwin.Model
                     }
                     // From 44250 ppm the four listed modes show ">" or, for free pipe, a capped
                     // vol% value. Other modes print vol% with ch4_val_per, which is still "F0"
-                    // here, e.g. 52000 gives "5". Values from 44000 up to 44250 skip every
-                    // rounding branch and also print with "F0".
+                    // here, e.g. 52000 gives "5".
                     if (ch4_val >= 44250)
                     {
                         // gas > set range
@@ -1970,8 +1969,11 @@ namespace IRwin.Model
         {
             if (raw.StartsWith(streamdataindicator) && raw.Length == 20)
             {
-                // The value starts at character 2 plus the offset, so CH4 is at index 2 and CO2 at
-                // index 10. Hex parsing ignores the culture.
+                // The value starts at character 2 plus the offset, so CH4 is at index 2, CO2 at
+                // index 10 and the mode at 18. Hex parsing ignores the culture. The mode is two hex
+                // digits, the mode's number.
+                if (offset == SENSORDATAOFFSET.MMODE)
+                    return int.TryParse(raw.Substring(2 + (int)offset, 2), NumberStyles.HexNumber, CultureInfo.CurrentCulture.NumberFormat, out int mode) ? mode : (double?)null;
                 if (int.TryParse(raw.Substring(2 + (int)offset, 8), NumberStyles.HexNumber, CultureInfo.CurrentCulture.NumberFormat, out int value))
                 {
                     // The hex digits list the float's bytes in memory order. "0000803F" parses to

@@ -82,7 +82,7 @@ namespace InTheHand.Net.Sockets
         public bool Authenticated { get; }
     }
 
-    public class BluetoothClient
+    public class BluetoothClient : IDisposable
     {
         private static readonly List<KeyValuePair<BluetoothDeviceInfo, Stream>> attached = new List<KeyValuePair<BluetoothDeviceInfo, Stream>>();
 
@@ -138,5 +138,7 @@ namespace InTheHand.Net.Sockets
         {
             link = null;
         }
+
+        public void Dispose() => Close();
     }
 }

@@ -70,6 +70,8 @@ namespace IRwin.Tests
             Assert.Equal(11000, exReading.Value);
             Assert.Equal("25 %LEL", exReading.ValueWithUnit);
             Assert.Equal(IRWinModes.Get(IRwin_MODES.IRW_EX).Text, exReading.Mode);
+            // The line's mode read on its own.
+            Assert.Equal(exMode, IRwinModel.ParseStreamData(StreamLine(11000f, 0.4f, exMode).Trim(), IRwinModel.SENSORDATAOFFSET.MMODE));
         }
 
         [Fact]
@@ -151,6 +153,22 @@ namespace IRwin.Tests
                 Assert.False(instance.IsConnected);
                 Assert.Equal(DeviceStatus.Offline, communicator.Status);
             }
+        }
+
+        private class FailingDiscovery : IDiscoveryManager
+        {
+            public Task<IEnumerable<IIrwinInstance>> DiscoverInstancesAsync() => throw new InvalidOperationException("Adapter gone.");
+        }
+
+        [Fact]
+        public async Task FailedSearchLeavesTheCommunicatorReadyToSearchAgain()
+        {
+            var communicator = IrwinCommunicatorModel.NewInstance();
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => communicator.DiscoverAsync(new FailingDiscovery()));
+
+            // Searching starts only from Offline.
+            Assert.Equal(DeviceStatus.Offline, communicator.Status);
         }
 
         [Fact]

@@ -68,7 +68,8 @@ namespace IRwin.Tests
                 Assert.Equal(ACK, instrument.ReadByte());
                 instrument.Send(Block(SOH, 2, content.Skip(1024), 128));
                 Assert.Equal(ACK, instrument.ReadByte());
-                instrument.Send(EOT, EOT, EOT);
+                // The end, and the two zero bytes that follow it.
+                instrument.Send(EOT, 0, 0);
             });
             bool complete = await instance.DownloadFilesAsync(new[] { file }, Path.GetTempPath(), reports, CancellationToken.None);
             await playing;

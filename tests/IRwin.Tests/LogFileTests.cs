@@ -142,6 +142,17 @@ namespace IRwin.Tests
             AssertRow(upper.Rows[0], 25, IRwinModel.UNITS.PERCENT_LEL);
         }
 
+        [Theory]
+        // A CSV names the mode by its text, which reads back as the same calibration step.
+        [InlineData(IRwin_MODES.IRW_CAL_5_TOX_EXP_TO_AIR)]
+        [InlineData(IRwin_MODES.IRW_CAL_5_TOX_EXP_TO_CO)]
+        [InlineData(IRwin_MODES.IRW_CAL_7_EX_EXP_TO_AIR)]
+        public void CalibrationStepsReadBackFromTheirText(IRwin_MODES mode)
+        {
+            Assert.True(IRWinModes.TryParse(IRWinModes.Get(mode).Text, out IRWinMode parsed));
+            Assert.Equal(mode, parsed.Value);
+        }
+
         [Fact]
         public void RowWithWrongCrcIsLeftOut()
         {

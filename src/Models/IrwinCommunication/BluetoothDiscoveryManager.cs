@@ -33,7 +33,8 @@ namespace IRwin.Models.IrwinCommunication {
                 try {
                     // Returns at most 200 devices and never devices that are not yet known to this
                     // computer.
-                    return new BluetoothClient().DiscoverDevices(
+                    using var client = new BluetoothClient();
+                    return client.DiscoverDevices(
                             maxDevices: 200,
                             authenticated: true,
                             remembered: true,

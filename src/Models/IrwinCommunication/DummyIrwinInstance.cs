@@ -96,7 +96,7 @@ namespace IRwin.Models.IrwinCommunication
                     currFileIndex++;
                     currBytesDownloaded += file.Size;
 
-                    progress.Report(DownloadFilesProgressInfo.NewInstance(currFileIndex, numFilesToDownload, totalBytes,
+                    progress.Report(DownloadFilesProgressInfo.NewInstance(currFileIndex, numFilesToDownload, currBytesDownloaded,
                                                                           totalBytes));
 
                     Thread.Sleep(2500);

@@ -441,16 +441,21 @@ namespace IRwin.Models.IrwinCommunication
             instances.Clear();
             OnInstancesChanged(IIRwinInstanceEventArgs.From(instances));
 
-            foreach (var manager in discoveryManagers)
+            try
             {
-                var newInstances = await manager.DiscoverInstancesAsync();
-                // Managers are searched one after another, and the list is published only once at
-                // the end, so the UI sees no partial results.
-                instances.AddRange(newInstances);
+                foreach (var manager in discoveryManagers)
+                {
+                    var newInstances = await manager.DiscoverInstancesAsync();
+                    // Managers are searched one after another, and the list is published only once at
+                    // the end, so the UI sees no partial results.
+                    instances.AddRange(newInstances);
+                }
             }
-
-            // Update status
-            this.Status = DeviceStatus.Offline;
+            finally
+            {
+                // Update status, also when a manager failed, so the next search can start
+                this.Status = DeviceStatus.Offline;
+            }
 
             OnInstancesChanged(IIRwinInstanceEventArgs.From(instances));
         }

@@ -152,22 +152,21 @@ namespace IRwin.Models.IrwinCommunication
                                                     case 0x04: // EOT
                                                         // The two bytes that follow EOT are read and thrown
                                                         // away so they are not taken as the start of the
-                                                        // next file's reply. Both reads write into package,
-                                                        // so the EOT check further down relies on those
-                                                        // bytes being read as EOT.
-                                                        TryReadByte(out package); // Remove trailing 0x00
-                                                        TryReadByte(out package); // Remove trailing 0x00
+                                                        // next file's reply. package keeps the EOT.
+                                                        TryReadByte(out _); // Remove trailing 0x00
+                                                        TryReadByte(out _); // Remove trailing 0x00
                                                         packageLength = 0;
                                                         break;
                                                     case 0x18: // CAN
                                                         // A cancel only counts as a device abort (code 5)
                                                         // when three CAN bytes arrive in a row. A single CAN
-                                                        // still ends the loop through the while condition.
-                                                        TryReadByte(out package);
-                                                        if (package == Convert.ToByte(IRwinModel.XCOMCOMMAND.CAN))
+                                                        // still ends the loop through the while condition,
+                                                        // as package keeps it.
+                                                        TryReadByte(out byte next);
+                                                        if (next == Convert.ToByte(IRwinModel.XCOMCOMMAND.CAN))
                                                         {
-                                                            TryReadByte(out package);
-                                                            if (package == Convert.ToByte(IRwinModel.XCOMCOMMAND.CAN))
+                                                            TryReadByte(out next);
+                                                            if (next == Convert.ToByte(IRwinModel.XCOMCOMMAND.CAN))
                                                             {
                                                                 errorCode = 5;
                                                             }
@@ -368,7 +367,7 @@ namespace IRwin.Models.IrwinCommunication
                                             // complete holds the result of the last file only. It
                                             // starts false, so an empty file list, a missing
                                             // connection or a stream that cannot be opened all
-                                            // return false.
+                                            // return false, and a failed file sets it back.
                                             complete = true;
                                         }
                                         else
@@ -399,6 +398,7 @@ namespace IRwin.Models.IrwinCommunication
                         if (errorCode > 0)
                         {
                             IrwinLogger.Get().Debug($"Failed to download '{file.FileName}' with error code: {errorCode}.");
+                            complete = false;
                             updatedFileProgress.Fail();
                             progress.Report(DownloadFilesProgressInfo.UpdateStatusOnly(updatedFileProgress));
                         }
