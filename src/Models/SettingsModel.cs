@@ -267,7 +267,10 @@ namespace IRwin.Models {
         /// </summary>
         public FilterStrategy ActivatedFilterStrategy {
             get => FilterStrategyAttribute.FromString(settings.FilterStrategy);
-            set => settings.FilterStrategy = value.GetAttribute<FilterStrategyAttribute>().AsString;
+            set {
+                settings.FilterStrategy = value.GetAttribute<FilterStrategyAttribute>().AsString;
+                SaveDefault();
+            }
         }
 
         public bool SaveRawFiles {

@@ -69,24 +69,25 @@ namespace IRwin.Tools
         public void Enqueue(T item)
         {
             LinkedList<T> removedItems = new LinkedList<T>();
-            // Oldest items are dropped until one slot is free, so with capacity 3 and 3 items one
-            // item is dequeued. AddFirst keeps them in reverse dequeue order.
-            while ((_queue.Count + 1) > Capacity)
+            // Producers take turns, so together they never fill the queue past Capacity.
+            lock (_queue)
             {
-                if (_queue.TryDequeue(out T result))
+                // Oldest items are dropped until one slot is free, so with capacity 3 and 3 items
+                // one item is dequeued. AddFirst keeps them in reverse dequeue order.
+                while ((_queue.Count + 1) > Capacity)
                 {
-                    removedItems.AddFirst(result);
-                    continue;
+                    if (_queue.TryDequeue(out T result))
+                    {
+                        removedItems.AddFirst(result);
+                        continue;
+                    }
+                    // Another thread emptied the queue between the count check and the dequeue,
+                    // which leaves room for the item.
+                    break;
                 }
-                // Reached only if another thread empties the queue between the count check and the
-                // dequeue.
-                throw new Exception("Concurrent Dequeue operation failed.")
-                {
-                    Data = { { "EnqueueObject", item } }
-                };
-            }   
 
-            _queue.Enqueue(item);
+                _queue.Enqueue(item);
+            }
 
             // Events are posted asynchronously to the WPF dispatcher so bound views update on the
             // UI thread. This needs a running Application, and by the time handlers run, Count may
@@ -112,20 +113,8 @@ namespace IRwin.Tools
         public T Dequeue()
         {
             // An empty queue returns default(T) and raises no event.
-            if (_queue.TryDequeue(out T result))
-            {
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => {
-                    NotifyCollectionItemRemoved(result);
-
-                    if (Count == 0)
-                        NotifyPropertyChanged(nameof(IsEmpty));
-
-                    NotifyPropertyChanged(nameof(Count));
-                }));
-
-                return result;
-            }
-            return default(T);
+            TryDequeue(out T result);
+            return result;
         }
 
         /// <summary>
@@ -158,13 +147,27 @@ namespace IRwin.Tools
 
         bool IProducerConsumerCollection<T>.TryTake(out T item) => TryDequeue(out item);
 
+        /// <summary>
+        /// Whether an item was taken is the queue's answer, not a test of the item, since a value
+        /// type's default or a null can be a queued item.
+        /// </summary>
         public bool TryDequeue(out T result)
         {
-            result = Dequeue();
-            if (result == null)
-                return false;
+            if (_queue.TryDequeue(out result))
+            {
+                T removed = result;
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                    NotifyCollectionItemRemoved(removed);
 
-            return true;
+                    if (Count == 0)
+                        NotifyPropertyChanged(nameof(IsEmpty));
+
+                    NotifyPropertyChanged(nameof(Count));
+                }));
+
+                return true;
+            }
+            return false;
         }
         public bool TryPeek(out T result) => _queue.TryPeek(out result);
 

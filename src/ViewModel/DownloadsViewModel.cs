@@ -160,11 +160,14 @@ namespace IRwin.ViewModel
                             FileRowViewModel viewModelElement = new FileRowViewModel(file);
                             this.Files.Insert(0, viewModelElement);
                             this.filesDictionary[file] = viewModelElement;
+                            // A new row is one more file, waiting to be downloaded.
+                            this.RaisePropertyChanged(nameof(this.FilesProgressText));
+                            this.RaisePropertyChanged(nameof(this.CountWaitingFiles));
                         }
                         else
                         {
-                            // Counts are raised only for rows already known, since a file seen for
-                            // the first time has not changed status yet.
+                            // The other counts are raised only for rows already known, since a file
+                            // seen for the first time has not changed status yet.
                             this.filesDictionary[file].Update();
                             this.RaisePropertyChanged(nameof(this.CountFinishedFiles));
                             this.RaisePropertyChanged(nameof(this.FilesProgressText));

@@ -39,9 +39,9 @@ namespace IRwin.ViewModel
         {
             int parStart = keyText.LastIndexOf('(');
             int parEnd = keyText.LastIndexOf(')');
-            // Without a closing parenthesis after the last opening one, the key stays unchanged
+            // Without an opening parenthesis, or a closing one after it, the key stays unchanged
             // and no tooltip is set.
-            if(parEnd > parStart)
+            if(parStart >= 0 && parEnd > parStart)
             {
                 string tooltip = strings.tt_gas_list + " " + keyText.Substring(parStart + 1, parEnd - parStart - 1);
                 if(!tooltip.Contains("range")) {

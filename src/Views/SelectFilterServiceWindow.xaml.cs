@@ -67,8 +67,8 @@ namespace IRwin.Views
             var textBox = (TextBox)sender;
             // Empty text is kept so a field can be cleared. Otherwise each added span is removed
             // again, for example "12ab" with "ab" added at 2 goes back to "12". Digits that
-            // overflow int, such as "99999999999", are removed the same way.
-            if (!string.IsNullOrEmpty(textBox.Text) && !int.TryParse(textBox.Text, out _))
+            // overflow int, such as "99999999999", and a sign or spaces are removed the same way.
+            if (!string.IsNullOrEmpty(textBox.Text) && !int.TryParse(textBox.Text, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out _))
             {
                 foreach (TextChange change in e.Changes)
                 {

@@ -81,6 +81,8 @@ namespace IRwin.Tests
             Assert.Equal("CH4", viewer.MiscExtraHeaderFields["Selected gas"].Value);
             Assert.Equal("2021-01-01", viewer.LastCalibrationHeaderFields.Values.Single().Value);
             Assert.Equal(55.5, viewer.Rows.Single().Latitude);
+            // A key with a closing parenthesis alone stays as it is.
+            Assert.Equal("Sensors 1)", HeaderData.CreateFromKeyText("Sensors 1)", "CH4").Title);
 
             // A header of the required fields alone is enough.
             var plain = Parse("IRW0005.LOG", Text("0004\nNORTADEX IRwin;Tester\nS/N:;12345\nSoftware version:;4.05.01\nSelected gas:;CH4\n", Row(AboveGroundRow)));

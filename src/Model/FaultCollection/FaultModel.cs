@@ -126,11 +126,11 @@ namespace IRwin.Model.FaultCollection
             }
             else
             {
-                // With a detail the part and type prefix ends up twice, e.g.
-                // "A|B|A|B|detail|message".
+                // A detail goes between the part and type prefix and the message, e.g.
+                // "A|B|detail|message".
                 if (!string.IsNullOrEmpty(detail))
                 {
-                    logMessage = GetFaultPartName(part) + "|" + GetFaultTypeName(type) + "|" + detail + "|" + logMessage;
+                    logMessage = detail + "|" + logMessage;
                 }
                 logMessage = GetFaultPartName(part) + "|" + GetFaultTypeName(type) + "|" + logMessage;
             }
