@@ -446,14 +446,14 @@ namespace IRwin.Models.IrwinCommunication
                 foreach (var manager in discoveryManagers)
                 {
                     var newInstances = await manager.DiscoverInstancesAsync();
-                    // Managers are searched one after another, and the list is published only once at
-                    // the end, so the UI sees no partial results.
+                    // Managers are searched one after another, and the list is published only
+                    // once at the end, so the UI sees no partial results.
                     instances.AddRange(newInstances);
                 }
             }
             finally
             {
-                // Update status, also when a manager failed, so the next search can start
+                // Update status, also when a manager failed, so that a search can start again.
                 this.Status = DeviceStatus.Offline;
             }
 
