@@ -53,8 +53,13 @@ namespace IRwin.Tests
             int exMode = (int)IRwin_MODES.IRW_EX - 110;
             Task playing = instrument.Play(() => { while (!stopped) { instrument.Send(StreamLine(25000f, 0.4f, 1) + StreamLine(11000f, 0.4f, exMode)); Thread.Sleep(20); } });
 
-            Assert.True(readings.TryTake(out TimeValue reading, 5000));
-            Assert.True(readings.TryTake(out TimeValue exReading, 5000));
+            // The line after the one passed over may be lost with it, so the first reading may be
+            // either kind.
+            var byMode = new Dictionary<string, TimeValue>();
+            while (byMode.Count < 2 && readings.TryTake(out TimeValue taken, 5000)) byMode[taken.Mode] = taken;
+            Assert.Equal(2, byMode.Count);
+            TimeValue reading = byMode[IRWinModes.Get(IRwin_MODES.IRW_BHOLE).Text];
+            TimeValue exReading = byMode[IRWinModes.Get(IRwin_MODES.IRW_EX).Text];
             Task stopping = communicator.StopStreamAsync(instance);
             Assert.Equal("STOPSTREAM", instrument.ReadCommand());
             stopped = true;
