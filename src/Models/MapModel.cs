@@ -548,9 +548,9 @@ namespace IRwin.Models
                 return null;
             }
 
-            // prevFixed stays true only when no fixed point is found before index. nextFixed works
+            // noFixBefore stays true only when no fixed point is found before index. noFixAfter works
             // the same way after index.
-            var prevFixed = true;
+            var noFixBefore = true;
             DataPoint prevFixPoint = null;
 
 
@@ -560,14 +560,14 @@ namespace IRwin.Models
                 var p = points[i];
                 if (p.IsGpsStatusFixed())
                 {
-                    prevFixed = false;
+                    noFixBefore = false;
                     prevFixPoint = p;
                     break;
                 }
                 numPointsPredecing++;
             }
 
-            var nextFixed = true;
+            var noFixAfter = true;
             DataPoint nextFixPoint = null;
 
             var numPointsFollowing = 0;
@@ -576,7 +576,7 @@ namespace IRwin.Models
                 var p = points[i];
                 if (p.IsGpsStatusFixed())
                 {
-                    nextFixed = false;
+                    noFixAfter = false;
                     nextFixPoint = p;
                     break;
                 }
@@ -585,17 +585,17 @@ namespace IRwin.Models
 
             PointLatLng? geoCoords = null;
 
-            if(prevFixed && !nextFixed)
+            if(noFixBefore && !noFixAfter)
             {
                 geoCoords = new PointLatLng(nextFixPoint.Latitude.Value, nextFixPoint.Longitude.Value);
             }
             
-            if(!prevFixed && nextFixed)
+            if(!noFixBefore && noFixAfter)
             {
                 geoCoords = new PointLatLng(prevFixPoint.Latitude.Value, prevFixPoint.Longitude.Value);
             }
 
-            if (!prevFixed && !nextFixed)
+            if (!noFixBefore && !noFixAfter)
             {
                 // interpolate
                 var tmp = Interpolate(Tuple.Create(prevFixPoint.Latitude.Value, prevFixPoint.Longitude.Value), Tuple.Create(nextFixPoint.Latitude.Value, nextFixPoint.Longitude.Value), numPointsPredecing + numPointsFollowing + 1)[numPointsPredecing];
