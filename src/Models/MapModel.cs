@@ -518,17 +518,17 @@ namespace IRwin.Models
         }
 
         /// <summary>
-        /// Returns num evenly spaced points strictly between from and to, without the endpoints.
-        /// For example, from 0 to 10 with num 4 gives 2, 4, 6 and 8.
+        /// Returns count evenly spaced points strictly between from and to, without the endpoints.
+        /// For example, from 0 to 10 with count 4 gives 2, 4, 6 and 8.
         /// </summary>
-        private List<Tuple<double, double>> Interpolate(Tuple<double, double> from, Tuple<double, double> to, int num)
+        private List<Tuple<double, double>> Interpolate(Tuple<double, double> from, Tuple<double, double> to, int count)
         {
             var interpolatedPoints = new List<Tuple<double, double>>();
 
-            double latIncrement = (to.Item1 - from.Item1) / ((num) + 1);
-            double longIncrement = (to.Item2 - from.Item2) / ((num) + 1);
+            double latIncrement = (to.Item1 - from.Item1) / (count + 1);
+            double longIncrement = (to.Item2 - from.Item2) / (count + 1);
 
-            for (int i = 1; i <= num; i++)
+            for (int i = 1; i <= count; i++)
             {
                 interpolatedPoints.Add(Tuple.Create(from.Item1 + i * latIncrement, from.Item2 + i * longIncrement));
             }
@@ -554,7 +554,7 @@ namespace IRwin.Models
             DataPoint prevFixPoint = null;
 
 
-            var numPointsPredecing = 0;
+            var numPointsPreceding = 0;
             for (int i = index - 1; i >= 0; i--)
             {
                 var p = points[i];
@@ -564,7 +564,7 @@ namespace IRwin.Models
                     prevFixPoint = p;
                     break;
                 }
-                numPointsPredecing++;
+                numPointsPreceding++;
             }
 
             var noFixAfter = true;
@@ -598,8 +598,8 @@ namespace IRwin.Models
             if (!noFixBefore && !noFixAfter)
             {
                 // interpolate
-                var tmp = Interpolate(Tuple.Create(prevFixPoint.Latitude.Value, prevFixPoint.Longitude.Value), Tuple.Create(nextFixPoint.Latitude.Value, nextFixPoint.Longitude.Value), numPointsPredecing + numPointsFollowing + 1)[numPointsPredecing];
-                geoCoords = new PointLatLng(tmp.Item1, tmp.Item2);
+                var interpolated = Interpolate(Tuple.Create(prevFixPoint.Latitude.Value, prevFixPoint.Longitude.Value), Tuple.Create(nextFixPoint.Latitude.Value, nextFixPoint.Longitude.Value), numPointsPreceding + numPointsFollowing + 1)[numPointsPreceding];
+                geoCoords = new PointLatLng(interpolated.Item1, interpolated.Item2);
             }
 
             ValidationUtil.RequireTrue(geoCoords != null, "This should always be true.");
