@@ -58,8 +58,7 @@ namespace IRwin.Views
         {
             // When Handled is true the input is dropped. For example "7" passes, but "-" or "." is
             // dropped, so negative and decimal values cannot be typed.
-            bool isNotNumber = NotNumberRegex.IsMatch(e.Text);
-            e.Handled = isNotNumber;
+            e.Handled = NotNumberRegex.IsMatch(e.Text);
         }
 
         private void ChangeToValidNumber(object sender, TextChangedEventArgs e)
