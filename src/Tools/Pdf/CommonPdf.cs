@@ -54,9 +54,9 @@ namespace IRwin.Tools.Pdf
             // 0, 0.11 and 0.22.
             var gap = 11f / 100;
             var row = 0;
-            var iRwinNumber = TextPlottable.Builder.NewInstance($"IRwin {IRwinName}", style).SetStartAt(0, row++ * gap)
+            var iRwinNameRow = TextPlottable.Builder.NewInstance($"IRwin {IRwinName}", style).SetStartAt(0, row++ * gap)
                 .Build();
-            headerRight.AddPlottable(iRwinNumber);
+            headerRight.AddPlottable(iRwinNameRow);
             var serialNumberRow = TextPlottable.Builder.NewInstance($"S/N: {serialNumber}", style)
                 .SetStartAt(0, row++ * gap).Build();
             headerRight.AddPlottable(serialNumberRow);
@@ -89,7 +89,7 @@ namespace IRwin.Tools.Pdf
 
         protected static Area GenerateSubHeader(string title, string? subTitle = null)
         {
-            var headerHeight = Area.NewInstance(SubHeader);
+            var subHeader = Area.NewInstance(SubHeader);
             var gravity = GravityType.Left;
             if (subTitle != null)
             {
@@ -101,20 +101,20 @@ namespace IRwin.Tools.Pdf
                     size = 10f;
                 }
 
-                var iRwinSerialNumberStyle = TextInfo.NewInstance(FontType.Helvetica, size, PdfUtil.NortadexDarkBlue);
-                var iRwinSerialNumber = TextPlottable.Builder.NewInstance(subTitle, iRwinSerialNumberStyle)
+                var subTitleStyle = TextInfo.NewInstance(FontType.Helvetica, size, PdfUtil.NortadexDarkBlue);
+                var subTitleText = TextPlottable.Builder.NewInstance(subTitle, subTitleStyle)
                     .SetStartAt(0, 0).SetGravity(GravityType.Left).Build();
-                headerHeight.AddPlottable(iRwinSerialNumber);
+                subHeader.AddPlottable(subTitleText);
                 // With a subtitle present, the subtitle sits at the left and the title is centred,
                 // so the two texts sharing the same start do not sit on top of each other.
                 gravity = GravityType.Center;
             }
 
-            var serialNumberStyle = TextInfo.NewInstance(FontType.Helvetica, 24, PdfUtil.NortadexDarkBlue);
-            var serialNumber = TextPlottable.Builder.NewInstance(title, serialNumberStyle).SetStartAt(0, 0)
+            var titleStyle = TextInfo.NewInstance(FontType.Helvetica, 24, PdfUtil.NortadexDarkBlue);
+            var titleText = TextPlottable.Builder.NewInstance(title, titleStyle).SetStartAt(0, 0)
                 .SetGravity(gravity).Build();
-            headerHeight.AddPlottable(serialNumber);
-            return headerHeight;
+            subHeader.AddPlottable(titleText);
+            return subHeader;
         }
 
         protected static Area GenerateFooter(string? extra = null)
