@@ -146,8 +146,8 @@ namespace IRwin.Tools.Pdf
             }
 
             IrwinLogger.Get().Trace("PDF Gc generation Sub Header");
-            var doActually = description.LastFncTest.Contains("now");
-            if (doActually)
+            var isFunctionTest = description.LastFncTest.Contains("now");
+            if (isFunctionTest)
             {
                 GenerateSubHeader(strings.pdf_ft_test_result + " GC", description.FncTestInfo).Draw(pdf);
             }
@@ -290,7 +290,7 @@ namespace IRwin.Tools.Pdf
             // Ch4Value is scaled by 10000 to give percent, e.g. 25000 becomes 2.5 %; the
             // concentration is left out for function tests and for zero.
             var ch4Value = Math.Round(description.Ch4Value / 10000.0, 1);
-            if (!doActually && ch4Value.CompareTo(0) > 0)
+            if (!isFunctionTest && ch4Value.CompareTo(0) > 0)
             {
                 var concentrationInfo = TextInfo.NewInstance(FontType.Roboto, 16, PdfUtil.NortadexDarkBlue);
                 var concentrationText = TextPlottable.Builder
@@ -334,7 +334,7 @@ namespace IRwin.Tools.Pdf
 
             // In a function test the propane row is shown only when the test info names C3H8 or is
             // absent.
-            if (!doActually || description.FncTestInfo == null || description.FncTestInfo.Contains("C3H8"))
+            if (!isFunctionTest || description.FncTestInfo == null || description.FncTestInfo.Contains("C3H8"))
             {
                 var propanePoints = PointPair.NewInstance(x, 0.25f + 2 * gap, x + 0.05f, 0.35f + 2 * gap);
                 var propaneTriangle = ImagePlottable.Builder.NewInstance(Resources.triangle40)
@@ -378,15 +378,15 @@ namespace IRwin.Tools.Pdf
 
             // Footer string: pump speeds, temperature, Ch4Value in thousandths rounded half up to
             // one decimal (e.g. 12345 becomes 1.2), then SnO2 ratio when present.
-            var sfc = string.Format("{0} {1:0.0}", description.PumpSpeeds, description.Temperature);
-            var dpm4 = Math.Floor(description.Ch4Value / 1000.0 + 0.5) / 10.0;
-            sfc += string.Format(" {0:0.0}", dpm4);
+            var footerText = string.Format("{0} {1:0.0}", description.PumpSpeeds, description.Temperature);
+            var roundedCh4 = Math.Floor(description.Ch4Value / 1000.0 + 0.5) / 10.0;
+            footerText += string.Format(" {0:0.0}", roundedCh4);
             if (!float.IsNaN(description.SnO2Ratio))
             {
-                sfc += string.Format(" {0:0.00}", description.SnO2Ratio);
+                footerText += string.Format(" {0:0.00}", description.SnO2Ratio);
             }
 
-            GenerateFooter(sfc).Draw(pdf);
+            GenerateFooter(footerText).Draw(pdf);
 
             // An existing file is never overwritten; a new numbered name is chosen instead.
             var output = FileUtil.IncrementFilenameIfExists(FileUtil.AppendExtension(filename, ".pdf"));
