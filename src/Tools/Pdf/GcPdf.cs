@@ -310,9 +310,9 @@ namespace IRwin.Tools.Pdf
             var methaneText = TextPlottable.Builder.NewInstance(strings.pdf_gc_methane, gasInfo)
                 .SetStartAt(x + 0.075f, 0.25f + 0 * gap).Build();
 
-            var methanePointsTwo = PointPair.NewInstance(x + 0.35f, 0.25f + 0 * gap, x + 0.45f, 0.35f + 0 * gap);
+            var methaneStatusPoints = PointPair.NewInstance(x + 0.35f, 0.25f + 0 * gap, x + 0.45f, 0.35f + 0 * gap);
             var methaneStatus = ImagePlottable.Builder.NewInstance(DataDescription.GetGasStatusIcon(description.Ch4Status))
-                .SetScale(ScaleType.Crop, methanePointsTwo).Build();
+                .SetScale(ScaleType.Crop, methaneStatusPoints).Build();
 
             southArea.AddPlottable(methaneCircle);
             southArea.AddPlottable(methaneText);
@@ -341,9 +341,9 @@ namespace IRwin.Tools.Pdf
                     .SetScale(ScaleType.Crop, propanePoints).Build();
                 var propaneText = TextPlottable.Builder.NewInstance(strings.pdf_gc_propane, gasInfo)
                     .SetStartAt(x + 0.075f, 0.25f + 2 * gap).Build();
-                var propanePointsTwo = PointPair.NewInstance(x + 0.35f, 0.25f + 2 * gap, x + 0.45f, 0.35f + 2 * gap);
+                var propaneStatusPoints = PointPair.NewInstance(x + 0.35f, 0.25f + 2 * gap, x + 0.45f, 0.35f + 2 * gap);
                 var propaneStatus = ImagePlottable.Builder.NewInstance(DataDescription.GetGasStatusIcon(description.C3H8Status))
-                    .SetScale(ScaleType.Crop, propanePointsTwo).Build();
+                    .SetScale(ScaleType.Crop, propaneStatusPoints).Build();
 
                 southArea.AddPlottable(propaneTriangle);
                 southArea.AddPlottable(propaneText);
@@ -356,15 +356,15 @@ namespace IRwin.Tools.Pdf
             var subFooterArea = Area.NewInstance(SubFooter, 1);
             var textInfo = TextInfo.NewInstance(FontType.Roboto, 8, PdfUtil.DarkGrey);
 
-            var signaturePlus = SignaturePlottable.Builder.NewInstance(0.4f, strings.pdf_gc_address).SetStartAt(0.05f, 0.25f)
+            var addressSignature = SignaturePlottable.Builder.NewInstance(0.4f, strings.pdf_gc_address).SetStartAt(0.05f, 0.25f)
                 .SetTextInfo(textInfo).SetLineInfo(LineInfo.NewInstance(PdfUtil.DarkGrey, 0.5f)).Build();
-            subFooterArea.AddPlottable(signaturePlus);
+            subFooterArea.AddPlottable(addressSignature);
 
-            var signatureSign = SignaturePlottable.Builder.NewInstance(0.4f, strings.pdf_gc_signature_department)
+            var departmentSignature = SignaturePlottable.Builder.NewInstance(0.4f, strings.pdf_gc_signature_department)
                 .SetStartAt(0.05f, 0.7f)
                 .SetTextInfo(textInfo)
                 .SetLineInfo(LineInfo.NewInstance(PdfUtil.DarkGrey, 0.5f)).Build();
-            subFooterArea.AddPlottable(signatureSign);
+            subFooterArea.AddPlottable(departmentSignature);
 
             var comments = CommentsPlottable.Builder
                 .NewInstance(0.175f, strings.pdf_comments,
