@@ -327,14 +327,14 @@ namespace IRwin.Tools.Pdf
             float ratioMin = minGas * minRatio;
             float maxAir2 = maxAir * m1m2.Item1; // Calcul d'équation m2 pour graphiques Air; air_TopraLine = b1*c1+b2*c2.
             float minAir2 = minAir * m1m2.Item2; // Calcul d'équation m2 pour graphiques Air; air_BottomLine = b1*c1+b2*c2.
-            float gatewayMax = isGas ? maxGas : maxAir;
-            float gatewayMin = isGas ? minGas : minAir;
+            float passBandMax = isGas ? maxGas : maxAir;
+            float passBandMin = isGas ? minGas : minAir;
             float lineMax = isGas ? ratioMax : maxAir2;
             float lineMin = isGas ? ratioMin : minAir2;
             // Readings are converted from double to float for the graph builder. Precision beyond
             // float is dropped only for drawing; the averages in the result boxes use the original
             // doubles.
-            List<float> graph = isGas ? description.GetGasPoints(gasType).Select(d => (float)d).ToList() : description.GetAirPoints(gasType).Select(d => (float)d).ToList();
+            List<float> graphPoints = isGas ? description.GetGasPoints(gasType).Select(d => (float)d).ToList() : description.GetAirPoints(gasType).Select(d => (float)d).ToList();
             string legend = isGas ? gasType.GetAsString() : strings.pdf_ft_air;
             TextInfo legendInfo = description.Mode != TestMode.Tox ?
                 TextInfo.NewInstance(FontType.HorizontalBoldCouri, 30, PdfUtil.NortadexLightBlue) : // 1 graph mode.
@@ -350,14 +350,14 @@ namespace IRwin.Tools.Pdf
             // An empty series still gets a fully transparent two-point line, so the builder has
             // something to size the axes from, plus a centred "no data" label. The pass band is
             // drawn only when there is data.
-            if (graph.Count > 0)
+            if (graphPoints.Count > 0)
             {
                 graphBuilder
-                    .AddLine(graph, gridLine)
+                    .AddLine(graphPoints, gridLine)
                     .AddLegend(legend, legendInfo, 0.65f, 0.1f)
-                    .AddHorizontalLine(LineInfo.NewInstance(PdfUtil.DarkGreen, 0.5f), gatewayMax, "")
-                    .AddHorizontalLine(LineInfo.NewInstance(PdfUtil.DarkGreen, 0.5f), gatewayMin, "")
-                    .SetHorizontalFill(gatewayMin, gatewayMax, PdfUtil.LightGreen);
+                    .AddHorizontalLine(LineInfo.NewInstance(PdfUtil.DarkGreen, 0.5f), passBandMax, "")
+                    .AddHorizontalLine(LineInfo.NewInstance(PdfUtil.DarkGreen, 0.5f), passBandMin, "")
+                    .SetHorizontalFill(passBandMin, passBandMax, PdfUtil.LightGreen);
             }
             else
             {
