@@ -317,32 +317,30 @@ namespace IRwin.Tools.Pdf
         /// </summary>
         private static string IncrementFilenameIfExists(string filename)
         {
-            string oldFilename = filename;
+            string candidate = filename;
             // GetExtension returns an empty string, not null, for a name with no extension, so
             // that case goes to the else branch, where the counter is added at the end.
             string extension = ValidationUtil.RequireNonNull(Path.GetExtension(filename));
-            if (!string.IsNullOrEmpty(Path.GetExtension(oldFilename)))
+            if (!string.IsNullOrEmpty(Path.GetExtension(candidate)))
             {
-                string filenameWithoutExt = filename;
                 int count = 1;
-                while (FileUtil.FileExist(oldFilename))
+                while (FileUtil.FileExist(candidate))
                 {
-                    oldFilename = filenameWithoutExt.Substring(0, filenameWithoutExt.LastIndexOf(extension)) + "-" + count
+                    candidate = filename.Substring(0, filename.LastIndexOf(extension)) + "-" + count
                         + extension;
                     count++;
                 }
             }
             else
             {
-                string filenameWithoutExt = filename;
                 int count = 1;
-                while (FileUtil.FileExist(oldFilename))
+                while (FileUtil.FileExist(candidate))
                 {
-                    oldFilename = filenameWithoutExt + "-" + count;
+                    candidate = filename + "-" + count;
                     count++;
                 }
             }
-            return oldFilename;
+            return candidate;
         }
 
         internal string GeneratePdf()
