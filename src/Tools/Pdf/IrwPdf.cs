@@ -521,7 +521,7 @@ namespace IRwin.Tools.Pdf
             areaSouth.AddPlottable(GenerateMarker(Resources.purple_marker_big, 0.4f, 4));
             areaSouth.AddPlottable(GenerateRange(gasRangeMask.IsPurpleMasked, strings.pdf_map_any_value_no_gps, 0.4f, 4));
 
-            float formatCommentLineIncY = 0.1f;
+            float commentLineIncY = 0.1f;
             LineInfo commentLineInfo = LineInfo.NewInstance(PdfUtil.LightGrey, 0.5f);
             PidifyTextInfo commentTextInfo = PidifyTextInfo.NewInstance(FontType.Regular, 12, PdfUtil.DarkGrey);
 
@@ -537,12 +537,12 @@ namespace IRwin.Tools.Pdf
             {
                 // Each comment row is 0.1 of the south area lower than the one before, with its
                 // underline 0.07 below the text start.
-                LinePlottable commentLine = LinePlottable.NewInstance(PointPair.NewInstance(0.55f, 0.07f + i * formatCommentLineIncY,
-                    1f, 0.07f + i * formatCommentLineIncY), commentLineInfo);
+                LinePlottable commentLine = LinePlottable.NewInstance(PointPair.NewInstance(0.55f, 0.07f + i * commentLineIncY,
+                    1f, 0.07f + i * commentLineIncY), commentLineInfo);
                 areaSouth.AddPlottable(commentLine);
 
                 TextPlottable commentTp = TextPlottable.Builder.NewInstance(commentList.ElementAt(i), commentTextInfo).
-                    SetStartAt(0.55f, i * formatCommentLineIncY).Build();
+                    SetStartAt(0.55f, i * commentLineIncY).Build();
                 areaSouth.AddPlottable(commentTp);
             }
 
