@@ -168,8 +168,7 @@ namespace IRwin.Tools.Pdf.Util
                 if (success)
                 {
                     // Map bytes are decoded only after both requests succeed.
-                    var map = new Bitmap(new MemoryStream(bytes));
-                    image = map;
+                    image = new Bitmap(new MemoryStream(bytes));
                     street = streetName;
                     return true;
                 }
