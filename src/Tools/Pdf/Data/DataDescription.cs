@@ -150,9 +150,9 @@ namespace IRwin.Tools.Pdf.Data
         /// <summary>
         /// Same as FromStatusString: an unknown name gives default(GasTypeDetected).
         /// </summary>
-        public static GasTypeDetected FromDetectedString(string gasTypeDeteted)
+        public static GasTypeDetected FromDetectedString(string gasTypeDetected)
         {
-            NameToGasTypeDetected.TryGetValue(gasTypeDeteted, out var gtd);
+            NameToGasTypeDetected.TryGetValue(gasTypeDetected, out var gtd);
             return gtd;
         }
 
