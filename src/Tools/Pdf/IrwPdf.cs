@@ -317,32 +317,30 @@ namespace IRwin.Tools.Pdf
         /// </summary>
         private static string IncrementFilenameIfExists(string filename)
         {
-            string oldFilename = filename;
+            string candidate = filename;
             // GetExtension returns an empty string, not null, for a name with no extension, so
             // that case goes to the else branch, where the counter is added at the end.
             string extension = ValidationUtil.RequireNonNull(Path.GetExtension(filename));
-            if (!string.IsNullOrEmpty(Path.GetExtension(oldFilename)))
+            if (!string.IsNullOrEmpty(Path.GetExtension(candidate)))
             {
-                string filenameWithoutExt = filename;
                 int count = 1;
-                while (FileUtil.FileExist(oldFilename))
+                while (FileUtil.FileExist(candidate))
                 {
-                    oldFilename = filenameWithoutExt.Substring(0, filenameWithoutExt.LastIndexOf(extension)) + "-" + count
+                    candidate = filename.Substring(0, filename.LastIndexOf(extension)) + "-" + count
                         + extension;
                     count++;
                 }
             }
             else
             {
-                string filenameWithoutExt = filename;
                 int count = 1;
-                while (FileUtil.FileExist(oldFilename))
+                while (FileUtil.FileExist(candidate))
                 {
-                    oldFilename = filenameWithoutExt + "-" + count;
+                    candidate = filename + "-" + count;
                     count++;
                 }
             }
-            return oldFilename;
+            return candidate;
         }
 
         internal string GeneratePdf()
@@ -523,7 +521,7 @@ namespace IRwin.Tools.Pdf
             areaSouth.AddPlottable(GenerateMarker(Resources.purple_marker_big, 0.4f, 4));
             areaSouth.AddPlottable(GenerateRange(gasRangeMask.IsPurpleMasked, strings.pdf_map_any_value_no_gps, 0.4f, 4));
 
-            float formatCommentLineIncY = 0.1f;
+            float commentLineIncY = 0.1f;
             LineInfo commentLineInfo = LineInfo.NewInstance(PdfUtil.LightGrey, 0.5f);
             PidifyTextInfo commentTextInfo = PidifyTextInfo.NewInstance(FontType.Regular, 12, PdfUtil.DarkGrey);
 
@@ -539,12 +537,12 @@ namespace IRwin.Tools.Pdf
             {
                 // Each comment row is 0.1 of the south area lower than the one before, with its
                 // underline 0.07 below the text start.
-                LinePlottable commentLine = LinePlottable.NewInstance(PointPair.NewInstance(0.55f, 0.07f + i * formatCommentLineIncY,
-                    1f, 0.07f + i * formatCommentLineIncY), commentLineInfo);
+                LinePlottable commentLine = LinePlottable.NewInstance(PointPair.NewInstance(0.55f, 0.07f + i * commentLineIncY,
+                    1f, 0.07f + i * commentLineIncY), commentLineInfo);
                 areaSouth.AddPlottable(commentLine);
 
                 TextPlottable commentTp = TextPlottable.Builder.NewInstance(commentList.ElementAt(i), commentTextInfo).
-                    SetStartAt(0.55f, i * formatCommentLineIncY).Build();
+                    SetStartAt(0.55f, i * commentLineIncY).Build();
                 areaSouth.AddPlottable(commentTp);
             }
 
