@@ -143,13 +143,13 @@ namespace IRwin.Models.IrwinCommunication
                                                 int packageLength;
                                                 switch (package)
                                                 {
-                                                    case 0x03:
+                                                    case (byte)IRwinModel.XCOMCOMMAND.STX:
                                                         packageLength = 1028;
                                                         break;
-                                                    case 0x01: // SOH
+                                                    case (byte)IRwinModel.XCOMCOMMAND.SOH:
                                                         packageLength = 132;
                                                         break;
-                                                    case 0x04: // EOT
+                                                    case (byte)IRwinModel.XCOMCOMMAND.EOT:
                                                         // The two bytes that follow EOT are read and thrown
                                                         // away so they are not taken as the start of the
                                                         // next file's reply. package keeps the EOT.
@@ -157,7 +157,7 @@ namespace IRwin.Models.IrwinCommunication
                                                         TryReadByte(out _); // Remove trailing 0x00
                                                         packageLength = 0;
                                                         break;
-                                                    case 0x18: // CAN
+                                                    case (byte)IRwinModel.XCOMCOMMAND.CAN:
                                                         // A cancel only counts as a device abort (code 5)
                                                         // when three CAN bytes arrive in a row. A single CAN
                                                         // still ends the loop through the while condition,
