@@ -112,7 +112,7 @@ namespace IRwin.Models.IrwinCommunication
                             // Start download of the file
                             if (TryWriteLine(CommUtil.ToCrcString(CommUtil.NewDownloadFileString(file.FileName))))
                             {
-                                int crcError = 0;
+                                int lastPackageNr = 0;
                                 errorCode = 3;
                                 // Start listening for packages
                                 if (IsNextLine(CommUtil.IsExecutingResponse))
@@ -219,10 +219,10 @@ namespace IRwin.Models.IrwinCommunication
                                                     };
                                                     if (!timedOut)
                                                     {
-                                                        // crcError is passed by reference, so the validation
+                                                        // lastPackageNr is passed by reference, so the validation
                                                         // can keep its count across packages of the same
                                                         // file.
-                                                        if (IRwinModel.ValidateXComPackage(package, buffer, ref crcError))
+                                                        if (IRwinModel.ValidateXComPackage(package, buffer, ref lastPackageNr))
                                                         {
                                                             // An ACK is still sent for a package that has no
                                                             // payload beyond its framing, so the device moves on
@@ -489,7 +489,7 @@ namespace IRwin.Models.IrwinCommunication
                         // error.
                         if (dataCh4 != null && dataCh4.Value.CompareTo(-1d) != 0)
                         {
-                            IRwin_MODES idleMode = IRwin_MODES.IRW_ROOT;
+                            IRwin_MODES mode = IRwin_MODES.IRW_ROOT;
                             // The mode is read as two hex characters at index 18. If they do not
                             // parse, the root mode is used. A line shorter than 20 characters
                             // makes Substring throw. The instrument counts its measuring modes
@@ -497,17 +497,17 @@ namespace IRwin.Models.IrwinCommunication
                             // mode + 110.
                             if (Int32.TryParse(line.Substring(18, 2), NumberStyles.HexNumber, CultureInfo.CurrentCulture.NumberFormat, out int modeInt))
                             {
-                                idleMode = (IRwin_MODES)modeInt;
+                                mode = (IRwin_MODES)modeInt;
                             }
 
                             bool isVolume = IRwinModel.ConvertCH4toString(
                                 (double)dataCh4,
-                                idleMode + 110,
+                                mode + 110,
                                 0,
                                 out string ch4String, onlyPpm);
                             // ConvertCH4toString also returns true for the %LEL text of the EX
                             // modes, which it gives unless only ppm is asked for.
-                            bool isLel = !onlyPpm && (idleMode + 110 == IRwin_MODES.IRW_EX || idleMode + 110 == IRwin_MODES.IRW_EX_TOX);
+                            bool isLel = !onlyPpm && (mode + 110 == IRwin_MODES.IRW_EX || mode + 110 == IRwin_MODES.IRW_EX_TOX);
                             double ch4 = 0;
                             // The converted text is parsed back into a number. If parsing fails,
                             // ch4 stays 0.
@@ -525,7 +525,7 @@ namespace IRwin.Models.IrwinCommunication
                             }
 
                             ch4String += isLel ? " %LEL" : isVolume ? " vol%" : " ppm";
-                            progress.Report(StreamProgressInfo.From(new NewSensorDataEventArgs(DateTime.Now, ch4, ch4String, $"{IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CO2):0.0}", IRWinModes.Get(idleMode + 110).Text)));
+                            progress.Report(StreamProgressInfo.From(new NewSensorDataEventArgs(DateTime.Now, ch4, ch4String, $"{IRwinModel.ParseStreamData(line, IRwinModel.SENSORDATAOFFSET.CO2):0.0}", IRWinModes.Get(mode + 110).Text)));
                         }
                         else
                         {
