@@ -16,7 +16,7 @@ namespace IRwin.Models.IrwinCommunication
     public sealed class DummyIrwinInstance : IIrwinInstance
     {
         private readonly int numFiles;
-        private bool downloadedFiles = false;
+        private bool filesGenerated = false;
 
         private IEnumerable<IRwinFileDetails> files;
 
@@ -116,21 +116,21 @@ namespace IRwin.Models.IrwinCommunication
 
                 // The file list is generated only once. Later calls return the same list, minus
                 // any deletions.
-                if (!downloadedFiles)
+                if (!filesGenerated)
                 {
                     List<IRwinFileDetails> filesList = new List<IRwinFileDetails>();
                     Random rand = new Random();
-                    string[] alp = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Select(c => c.ToString()).ToArray();
+                    string[] letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Select(c => c.ToString()).ToArray();
                     string[] exts = {"LOG", "TXT", "BMP", "DAT", "OTHER"};
 
                     for (int i = 0; i < numFiles; i++)
                     {
                         // Five random letters and a random extension, such as "QWERT.LOG".
-                        string fileName = $"{alp[rand.Next(alp.Length)]}" +
-                                          $"{alp[rand.Next(alp.Length)]}" +
-                                          $"{alp[rand.Next(alp.Length)]}" +
-                                          $"{alp[rand.Next(alp.Length)]}" +
-                                          $"{alp[rand.Next(alp.Length)]}.{exts[rand.Next(exts.Length)]}";
+                        string fileName = $"{letters[rand.Next(letters.Length)]}" +
+                                          $"{letters[rand.Next(letters.Length)]}" +
+                                          $"{letters[rand.Next(letters.Length)]}" +
+                                          $"{letters[rand.Next(letters.Length)]}" +
+                                          $"{letters[rand.Next(letters.Length)]}.{exts[rand.Next(exts.Length)]}";
 
                         // Comma-separated details in the form IRwinFileDetails parses: name, a
                         // size from 0 to 2047, and a value from 2106604005 to 2106604014.
@@ -143,7 +143,7 @@ namespace IRwin.Models.IrwinCommunication
                     }
 
                     files = filesList;
-                    downloadedFiles = true;
+                    filesGenerated = true;
                 }
 
                 return files.AsEnumerable();
