@@ -353,7 +353,7 @@ namespace IRwin.Model
                         // gas < set range
                         else
                         {
-                            if ((int)gas_unit_to_use == (int)GAS_UNIT.PERCENT)
+                            if (gas_unit_to_use == (int)GAS_UNIT.PERCENT)
                             {
                                 ch4_str = ch4_val_per_double.ToString(ch4_val_per);
                             }
@@ -365,7 +365,7 @@ namespace IRwin.Model
                     }
                     else
                     {
-                        if ((int)gas_unit_to_use == (int)GAS_UNIT.PERCENT)
+                        if (gas_unit_to_use == (int)GAS_UNIT.PERCENT)
                         {
                             ch4_str = ch4_val_per_double.ToString(ch4_val_per);
                         }
@@ -884,7 +884,6 @@ namespace IRwin.Model
             MemoryStream outPutStream = new MemoryStream();
             String irwSn = "";
             DataDescription gcDesc = new DataDescription();
-            String lrs = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             //---------------------------------------------------------------------------------------
             // Start at the beginning stream position
             inPutStream.Position = 0;
@@ -1979,7 +1978,7 @@ namespace IRwin.Model
                     // The hex digits list the float's bytes in memory order. "0000803F" parses to
                     // 0x0000803F, and after reversing the bytes reads back as 1.0 on a
                     // little-endian machine.
-                    double value_float = (float)BitConverter.ToSingle(Enumerable.Reverse(BitConverter.GetBytes(value)).ToArray(), 0);
+                    double value_float = BitConverter.ToSingle(Enumerable.Reverse(BitConverter.GetBytes(value)).ToArray(), 0);
 
                     // NaN is reported as -1 so callers always get a number.
                     if (double.IsNaN(value_float))
@@ -2006,8 +2005,7 @@ namespace IRwin.Model
         /// </summary>
         public static double ConvertPPMToLel(double ch4_ppm, LEL_LEVEL lel)
         {
-            double ppm = ch4_ppm / 10000.0;
-            return ConvertPercentToLel(ppm, lel);
+            return ConvertPercentToLel(ch4_ppm / 10000.0, lel);
         }
 
         public static double ConvertPercentToLel(double ch4_percent, LEL_LEVEL lel)
