@@ -223,7 +223,7 @@ namespace IRwin.Model
         public static bool ConvertCH4toString(double ch4_val, IRwin_MODES mode_no, double C2H6_compValue, out string ch4_str, bool onlyPpm = false)
         {
             var gas_unit_to_use = (int)GAS_UNIT.PERCENT;
-            var ch4_val_per = "F0";
+            var ch4_format = "F0";
             // 10000 ppm is 1 vol%, e.g. 25000 ppm gives 2.5.
             double ch4_val_per_double = (ch4_val / 10000);
             double ch4_lel;
@@ -316,12 +316,12 @@ namespace IRwin.Model
                     }
                     else if (ch4_val < 44250)
                     {
-                        ch4_val_per = "F1";
+                        ch4_format = "F1";
                         ch4_val_per_double = Math.Floor((ch4_val / 1000) + 0.5) / 10;
                         ch4_val = ch4_val_per_double * 10000;
                     }
                     // From 44250 ppm the four listed modes show ">" or, for free pipe, a capped
-                    // vol% value. Other modes print vol% with ch4_val_per, which is still "F0"
+                    // vol% value. Other modes print vol% with ch4_format, which is still "F0"
                     // here, e.g. 52000 gives "5".
                     if (ch4_val >= 44250)
                     {
@@ -355,11 +355,11 @@ namespace IRwin.Model
                         {
                             if (gas_unit_to_use == (int)GAS_UNIT.PERCENT)
                             {
-                                ch4_str = ch4_val_per_double.ToString(ch4_val_per);
+                                ch4_str = ch4_val_per_double.ToString(ch4_format);
                             }
                             else
                             {
-                                ch4_str = ch4_val.ToString(ch4_val_per);
+                                ch4_str = ch4_val.ToString(ch4_format);
                             }
                         }
                     }
@@ -367,11 +367,11 @@ namespace IRwin.Model
                     {
                         if (gas_unit_to_use == (int)GAS_UNIT.PERCENT)
                         {
-                            ch4_str = ch4_val_per_double.ToString(ch4_val_per);
+                            ch4_str = ch4_val_per_double.ToString(ch4_format);
                         }
                         else
                         {
-                            ch4_str = ch4_val.ToString(ch4_val_per);
+                            ch4_str = ch4_val.ToString(ch4_format);
                         }
                     }
                 }
@@ -475,7 +475,7 @@ namespace IRwin.Model
                 // Record layout shared by both sizes: 0 to 6 the timestamp (Int16 year, then
                 // month, day, hour, minute, second), floats at 8, 12 and 16 for position, and an
                 // Int16 mode at 20.
-                IRwin_MODES mo = (IRwin_MODES)BitConverter.ToInt16(buffer, 20);
+                IRwin_MODES mode = (IRwin_MODES)BitConverter.ToInt16(buffer, 20);
 
 
                 string tmp;
@@ -529,7 +529,7 @@ namespace IRwin.Model
                     //mode column
                     if (buffer_len == 53)
                     {
-                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mo).Text);
+                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mode).Text);
 
                         //gas value columns
 
@@ -556,7 +556,7 @@ namespace IRwin.Model
                         {
                             tmp += "ppm";
                         }
-                        else if (mo == IRwin_MODES.IRW_EX || mo == IRwin_MODES.IRW_EX_TOX || mo == IRwin_MODES.IRW_EX_ZERO || mo == IRwin_MODES.IRW_EX_TOX_ZERO)
+                        else if (mode == IRwin_MODES.IRW_EX || mode == IRwin_MODES.IRW_EX_TOX || mode == IRwin_MODES.IRW_EX_ZERO || mode == IRwin_MODES.IRW_EX_TOX_ZERO)
                         {
                             tmp += "%LEL";
                         }
@@ -614,12 +614,12 @@ namespace IRwin.Model
                     {
                         // The 42-byte record's mode is 110 below its place in the mode table, for its
                         // text and for ConvertCH4toString below alike.
-                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mo + 110).Text);
+                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mode + 110).Text);
                         String ch4 = "NaN";
                         //ch4 string
                         if (!(buffer[22] == 255 && buffer[23] == 255 && buffer[24] == 255 && buffer[25] == 127))
                         {
-                            ConvertCH4toString(BitConverter.ToSingle(buffer, 22), mo + 110, 0.0, out ch4, StreamOnlyInPpm);
+                            ConvertCH4toString(BitConverter.ToSingle(buffer, 22), mode + 110, 0.0, out ch4, StreamOnlyInPpm);
                         }
                         tmp += String.Format("{0}{1}", lrs, ch4);
                         tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 26));
@@ -835,12 +835,12 @@ namespace IRwin.Model
                                 fields[14] = fields[14].Length == 0 ? "-.-" : fields[14];
                                 tmp += fields[14];
 
-                                var nfi = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator[0];
-                                var lsi = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
+                                var decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator[0];
+                                var columnSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
 
-                                if (nfi == lsi)
+                                if (decimalSeparator == columnSeparator)
                                 {
-                                    lsi = ';';
+                                    columnSeparator = ';';
                                 }
 
                                 // The row is built with ';' so the decimal marks can be swapped
@@ -848,8 +848,8 @@ namespace IRwin.Model
                                 // as decimal mark, "1.5;2.0" becomes "1,5;2,0". The swap hits
                                 // every '.' or ',' in the row, mode text included. When list
                                 // separator and decimal mark clash, ';' is kept.
-                                tmp = tmp.Replace((nfi == '.') ? ',' : '.', nfi); //seperator swap
-                                tmp = tmp.Replace(';', lsi); //seperator swap
+                                tmp = tmp.Replace((decimalSeparator == '.') ? ',' : '.', decimalSeparator); //seperator swap
+                                tmp = tmp.Replace(';', columnSeparator); //seperator swap
                                 sw.WriteLine(tmp);
                             }
                         }
@@ -1776,16 +1776,16 @@ namespace IRwin.Model
                             sw.WriteLine(String.Format("Analysis Time:{0}{1}s", CultureInfo.CurrentCulture.TextInfo.ListSeparator, BitConverter.ToInt16(buffer, 2) / 10.0f));
                             sw.WriteLine(String.Format("Purge Time:{0}{1}s", CultureInfo.CurrentCulture.TextInfo.ListSeparator, BitConverter.ToInt16(buffer, 4) / 10.0f));
 
-                            GasTypeDetected GT = (GasTypeDetected)buffer[10];
+                            GasTypeDetected gasType = (GasTypeDetected)buffer[10];
 
                             // In FTG files the detected type is written to the CSV only; the
                             // description keeps its default.
                             if (!fncTest)
                             {
-                                gcDesc.GasType = GT;
+                                gcDesc.GasType = gasType;
                             }
 
-                            sw.WriteLine(String.Format("Gas Type:{0}{1}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, DataDescription.FromDetectedEnum(GT)));
+                            sw.WriteLine(String.Format("Gas Type:{0}{1}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, DataDescription.FromDetectedEnum(gasType)));
 
                             gcDesc.Aborted = buffer[13] > 0 ? true : false;
                         }
