@@ -478,69 +478,69 @@ namespace IRwin.Model
                 IRwin_MODES mode = (IRwin_MODES)BitConverter.ToInt16(buffer, 20);
 
 
-                string tmp;
+                string row;
                 //date column
                 try
                 {
-                    tmp = String.Format("{1:d}{0}{1:T}", lrs, new DateTime(BitConverter.ToInt16(buffer, 0), buffer[2], buffer[3], buffer[4], buffer[5], buffer[6]));
+                    row = String.Format("{1:d}{0}{1:T}", lrs, new DateTime(BitConverter.ToInt16(buffer, 0), buffer[2], buffer[3], buffer[4], buffer[5], buffer[6]));
                 }
                 catch (Exception e)
                 {
-                    tmp = String.Format("-----{0}-----", lrs);
+                    row = String.Format("-----{0}-----", lrs);
                     IrwinLogger.Get().Warn("Exception failed to convert date field to date: " + e.Message);
                     IrwinLogger.Get().Info("Date text that failed buffer[0-6]: " + buffer[0] + ", " + buffer[1] + ", " + buffer[2] + ", " + buffer[3] + ", " + buffer[4] + ", " + buffer[5] + ", " + buffer[6]);
                 }
                 try
                 {
-                    float v = 0;
+                    float coordinate = 0;
 
                     //lat lon alt columns
-                    v = BitConverter.ToSingle(buffer, 8);
+                    coordinate = BitConverter.ToSingle(buffer, 8);
                     // A coordinate of exactly 0 is taken as absent and written as "-".
-                    if (v != 0)
+                    if (coordinate != 0)
                     {
-                        tmp += String.Format("{0}{1}", lrs, v);
+                        row += String.Format("{0}{1}", lrs, coordinate);
                     }
                     else
                     {
-                        tmp += String.Format("{0}{1}", lrs, "-");
+                        row += String.Format("{0}{1}", lrs, "-");
                     }
 
-                    v = BitConverter.ToSingle(buffer, 12);
-                    if (v != 0)
+                    coordinate = BitConverter.ToSingle(buffer, 12);
+                    if (coordinate != 0)
                     {
-                        tmp += String.Format("{0}{1}", lrs, v);
+                        row += String.Format("{0}{1}", lrs, coordinate);
                     }
                     else
                     {
-                        tmp += String.Format("{0}{1}", lrs, "-");
+                        row += String.Format("{0}{1}", lrs, "-");
                     }
 
-                    v = BitConverter.ToSingle(buffer, 16);
-                    if (v != 0)
+                    coordinate = BitConverter.ToSingle(buffer, 16);
+                    if (coordinate != 0)
                     {
-                        tmp += String.Format("{0}{1}", lrs, v);
+                        row += String.Format("{0}{1}", lrs, coordinate);
                     }
                     else
                     {
-                        tmp += String.Format("{0}{1}", lrs, "-");
+                        row += String.Format("{0}{1}", lrs, "-");
                     }
 
                     //mode column
                     if (buffer_len == 53)
                     {
-                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mode).Text);
+                        row += String.Format("{0}{1}", lrs, IRWinModes.Get(mode).Text);
 
                         //gas value columns
 
                         //ch4 value column
-                        byte[] temp = { 0x0, 0x0, 0x0, 0x0, 0x0 };
+                        byte[] valueBytes = { 0x0, 0x0, 0x0, 0x0, 0x0 };
                         char[] charsToTrim = { '\0', ' ' };
                         char sepToReplace = Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
                         //CH4
-                        Buffer.BlockCopy(buffer, 23, temp, 0, 5);
-                        String ch4_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 23, valueBytes, 0, 5);
+                        String ch4_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         // The device text may use either decimal mark. Strings longer than two
                         // characters that lack the local mark get the other mark swapped in, e.g.
                         // "1.5" becomes "1,5" under a comma culture. Shorter strings such as "12"
@@ -549,92 +549,92 @@ namespace IRwin.Model
                         {
                             ch4_str = ch4_str.Replace((sepToReplace == '.' ? ',' : '.'), sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}{0}", lrs, ch4_str);
+                        row += String.Format("{0}{1}{0}", lrs, ch4_str);
 
                         //ch4 unit
                         if (buffer[22] > 0)
                         {
-                            tmp += "ppm";
+                            row += "ppm";
                         }
                         else if (mode == IRwin_MODES.IRW_EX || mode == IRwin_MODES.IRW_EX_TOX || mode == IRwin_MODES.IRW_EX_ZERO || mode == IRwin_MODES.IRW_EX_TOX_ZERO)
                         {
-                            tmp += "%LEL";
+                            row += "%LEL";
                         }
                         else
                         {
-                            tmp += "vol%";
+                            row += "vol%";
                         }
 
                         //CO2
-                        Buffer.BlockCopy(buffer, 28, temp, 0, 5);
-                        String co2_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 28, valueBytes, 0, 5);
+                        String co2_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         if (co2_str.Length > 2 && !co2_str.Contains(sepToReplace))
                         {
                             co2_str = co2_str.Replace((sepToReplace == '.' ? ',' : '.'), sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}", lrs, co2_str);
+                        row += String.Format("{0}{1}", lrs, co2_str);
 
                         //O2
-                        Buffer.BlockCopy(buffer, 33, temp, 0, 5);
-                        String o2_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 33, valueBytes, 0, 5);
+                        String o2_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         if (o2_str.Length > 2 && !o2_str.Contains(sepToReplace))
                         {
                             o2_str = o2_str.Replace((sepToReplace == '.' ? ',' : '.'), sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}", lrs, o2_str);
+                        row += String.Format("{0}{1}", lrs, o2_str);
 
                         //H2S
-                        Buffer.BlockCopy(buffer, 38, temp, 0, 5);
-                        String h2s_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 38, valueBytes, 0, 5);
+                        String h2s_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         if (h2s_str.Length > 2 && !h2s_str.Contains(sepToReplace))
                         {
                             h2s_str = h2s_str.Replace(sepToReplace == '.' ? ',' : '.', sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}", lrs, h2s_str);
+                        row += String.Format("{0}{1}", lrs, h2s_str);
 
                         //C0
-                        Buffer.BlockCopy(buffer, 43, temp, 0, 5);
-                        String CO_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 43, valueBytes, 0, 5);
+                        String CO_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         if (CO_str.Length > 2 && !CO_str.Contains(sepToReplace))
                         {
                             CO_str = CO_str.Replace((sepToReplace == '.' ? ',' : '.'), sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}", lrs, CO_str);
+                        row += String.Format("{0}{1}", lrs, CO_str);
 
                         //C2H6
-                        Buffer.BlockCopy(buffer, 48, temp, 0, 5);
-                        String c2h6_str = Encoding.ASCII.GetString(temp).Trim(charsToTrim);
+                        Buffer.BlockCopy(buffer, 48, valueBytes, 0, 5);
+                        String c2h6_str = Encoding.ASCII.GetString(valueBytes).Trim(charsToTrim);
                         if (c2h6_str.Length > 2 && !c2h6_str.Contains(sepToReplace))
                         {
                             c2h6_str = c2h6_str.Replace((sepToReplace == '.' ? ',' : '.'), sepToReplace);
                         }
-                        tmp += String.Format("{0}{1}", lrs, c2h6_str);
+                        row += String.Format("{0}{1}", lrs, c2h6_str);
                     }
                     else
                     {
                         // The 42-byte record's mode is 110 below its place in the mode table, for its
                         // text and for ConvertCH4toString below alike.
-                        tmp += String.Format("{0}{1}", lrs, IRWinModes.Get(mode + 110).Text);
+                        row += String.Format("{0}{1}", lrs, IRWinModes.Get(mode + 110).Text);
                         String ch4 = "NaN";
                         //ch4 string
                         if (!(buffer[22] == 255 && buffer[23] == 255 && buffer[24] == 255 && buffer[25] == 127))
                         {
                             ConvertCH4toString(BitConverter.ToSingle(buffer, 22), mode + 110, 0.0, out ch4, StreamOnlyInPpm);
                         }
-                        tmp += String.Format("{0}{1}", lrs, ch4);
-                        tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 26));
-                        tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 30));
-                        tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 34));
-                        tmp += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 38));
+                        row += String.Format("{0}{1}", lrs, ch4);
+                        row += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 26));
+                        row += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 30));
+                        row += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 34));
+                        row += String.Format("{0}{1:0.0}", lrs, BitConverter.ToSingle(buffer, 38));
 
                     }
                 }
                 catch
                 {
-                    tmp = "err";
+                    row = "err";
                 }
 
-                sw.WriteLine(tmp);
+                sw.WriteLine(row);
             }
             IrwinLogger.Get().Trace("End parsing old format log.");
             return true;
@@ -666,7 +666,7 @@ namespace IRwin.Model
                                             Properties.Resources.csv_result_h2s,
                                             Properties.Resources.csv_result_co,
                                             Properties.Resources.csv_result_c2h6));
-            String tmp;
+            String row;
             String lastDilute = "";
             
             String line = "";
@@ -735,7 +735,7 @@ namespace IRwin.Model
                                 {
                                     fields[0] = "-";
                                 }
-                                tmp = fields[0] + lrs;
+                                row = fields[0] + lrs;
                                 //time
                                 if (fields[1].Length == 6)
                                 {
@@ -748,24 +748,24 @@ namespace IRwin.Model
                                 {
                                     fields[1] = "-";
                                 }
-                                tmp = tmp + fields[1] + lrs;
+                                row = row + fields[1] + lrs;
                                 // gps status
-                                tmp += GpsStatuses[int.Parse(fields[2])];
-                                tmp += lrs;
+                                row += GpsStatuses[int.Parse(fields[2])];
+                                row += lrs;
                                 // satellites
-                                tmp += fields[3];
-                                tmp += lrs;
+                                row += fields[3];
+                                row += lrs;
                                 // latitude
-                                tmp += fields[4] != "0" ? fields[4] : "-";
-                                tmp += lrs;
+                                row += fields[4] != "0" ? fields[4] : "-";
+                                row += lrs;
                                 // longitude
-                                tmp += fields[5] != "0" ? fields[5] : "-";
-                                tmp += lrs;
+                                row += fields[5] != "0" ? fields[5] : "-";
+                                row += lrs;
                                 // altitude
-                                tmp += fields[6] != "0" ? fields[6] : "-";
-                                tmp += lrs;
+                                row += fields[6] != "0" ? fields[6] : "-";
+                                row += lrs;
                                 // mode
-                                tmp = tmp + IRWinModes.Get(mode).Text + lrs;
+                                row = row + IRWinModes.Get(mode).Text + lrs;
 
                                 // CH4 
                                 fields[9] = fields[9].Length == 0 ? "-.-" : fields[9];
@@ -775,50 +775,50 @@ namespace IRwin.Model
                                 if (fields.Length > 15 & LogOnlyInPpm)
                                 {
                                     fields[15] = fields[15].Contains("-99") ? "-.-" : fields[15];
-                                    tmp = tmp + fields[15] + lrs + "ppm" + lrs;
+                                    row = row + fields[15] + lrs + "ppm" + lrs;
                                 }
                                 else
                                 {
-                                    tmp = tmp + fields[9] + lrs;
+                                    row = row + fields[9] + lrs;
                                     switch (ALogFileParser<BaseFileHeader>.ParseCh4Unit(fields[8], mode))
                                     {
                                         case UNITS.PPM:
-                                            tmp += Properties.Resources.csv_unit_ppm;
+                                            row += Properties.Resources.csv_unit_ppm;
                                             break;
                                         case UNITS.VOL_PERCENT:
-                                            tmp += Properties.Resources.csv_unit_vol_percent;
+                                            row += Properties.Resources.csv_unit_vol_percent;
                                             break;
                                         case UNITS.PERCENT_LEL:
-                                            tmp += Properties.Resources.csv_unit_percent_lel;
+                                            row += Properties.Resources.csv_unit_percent_lel;
                                             break;
                                         case UNITS.PERCENT:
-                                            tmp += Properties.Resources.csv_unit_percent;
+                                            row += Properties.Resources.csv_unit_percent;
                                             break;
                                         case UNITS.GAS_IN_AIR:
-                                            tmp += Properties.Resources.csv_unit_gia;
+                                            row += Properties.Resources.csv_unit_gia;
                                             break;
                                         default:
-                                            tmp += Properties.Resources.csv_unit_na;
+                                            row += Properties.Resources.csv_unit_na;
                                             break;
                                     }
-                                    tmp += lrs;
+                                    row += lrs;
                                 }
 
                                 // CO2
                                 fields[10] = fields[10].Length == 0 ? "-.-" : fields[10];
-                                tmp = tmp + fields[10] + lrs;
+                                row = row + fields[10] + lrs;
 
                                 // O2
                                 fields[11] = fields[11].Length == 0 ? "-.-" : fields[11];
-                                tmp = tmp + fields[11] + lrs;
+                                row = row + fields[11] + lrs;
 
                                 //H2S
                                 fields[12] = fields[12].Length == 0 ? "-.-" : fields[12];
-                                tmp = tmp + fields[12] + lrs;
+                                row = row + fields[12] + lrs;
 
                                 //CO
                                 fields[13] = fields[13].Length == 0 ? "-.-" : fields[13];
-                                tmp = tmp + fields[13] + lrs;
+                                row = row + fields[13] + lrs;
 
                                 // C2H6
                                 if (mode == IRwin_MODES.IRW_FREE_PIPE) fields[14] = "";
@@ -833,7 +833,7 @@ namespace IRwin.Model
 
                                 lastDilute = fields[14];
                                 fields[14] = fields[14].Length == 0 ? "-.-" : fields[14];
-                                tmp += fields[14];
+                                row += fields[14];
 
                                 var decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator[0];
                                 var columnSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
@@ -848,9 +848,9 @@ namespace IRwin.Model
                                 // as decimal mark, "1.5;2.0" becomes "1,5;2,0". The swap hits
                                 // every '.' or ',' in the row, mode text included. When list
                                 // separator and decimal mark clash, ';' is kept.
-                                tmp = tmp.Replace((decimalSeparator == '.') ? ',' : '.', decimalSeparator); //seperator swap
-                                tmp = tmp.Replace(';', columnSeparator); //seperator swap
-                                sw.WriteLine(tmp);
+                                row = row.Replace((decimalSeparator == '.') ? ',' : '.', decimalSeparator); //seperator swap
+                                row = row.Replace(';', columnSeparator); //seperator swap
+                                sw.WriteLine(row);
                             }
                         }
                     }
