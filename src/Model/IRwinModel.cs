@@ -1500,8 +1500,8 @@ namespace IRwin.Model
             gcDesc = new DataDescription();
             string lrs = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             var fileName = fileStatus.FileDetails.FileName;
-            var outputdFileName = fileStatus.FileDetails.FileName;
-            bool fncTest = outputdFileName.Contains(INDICATOR_FNC_TEST_GC);
+            var outputFileName = fileStatus.FileDetails.FileName;
+            bool fncTest = outputFileName.Contains(INDICATOR_FNC_TEST_GC);
 
             bool corrupt = false;
             //GC
