@@ -9,7 +9,7 @@ namespace IRwin.Model.Measurement
     /// <summary>
     /// Produces <see cref="DataPoint" />
     /// </summary>
-    public class DataPointProducer : ITemProducer<DataPointProducer.DataPoint>
+    public class DataPointProducer : IItemProducer<DataPointProducer.DataPoint>
     {
         /// <summary>
         /// Defines a measurement point.

@@ -8,10 +8,10 @@ namespace IRwin.Model.Measurement
     /// </summary>
     internal interface IParser
     {
-        IMeasurement<T> GetMeasurement<T>(ITemProducer<T> producer);
+        IMeasurement<T> GetMeasurement<T>(IItemProducer<T> producer);
     }
 
-    internal interface ITemProducer<T>
+    internal interface IItemProducer<T>
     {
         /// <summary>
         /// Must be called before Produce so that column positions and the LEL level are known.

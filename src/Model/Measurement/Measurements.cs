@@ -67,7 +67,7 @@ namespace IRwin.Model.Measurement
         /// <param name="format"> A IRwin_Viewer format.</param>
         /// <param name="producer"> A measurement row producer.</param>
         /// <returns> A measurement</returns>
-        public static IMeasurement<T> ParseFormat<T>(IFormat format, ITemProducer<T> producer)
+        public static IMeasurement<T> ParseFormat<T>(IFormat format, IItemProducer<T> producer)
         {
             // A format without a data definition row yields an empty measurement, not an error.
             return Parser.FromIFormat(format).GetMeasurement(producer);

@@ -31,7 +31,7 @@ namespace IRwin.Model.Measurement
         /// <typeparam name="T"></typeparam>
         /// <param name="producer"></param>
         /// <returns></returns>
-        public IMeasurement<T> GetMeasurement<T>(ITemProducer<T> producer)
+        public IMeasurement<T> GetMeasurement<T>(IItemProducer<T> producer)
         {
             // Without a definition row there is no known start of data, so nothing is parsed.
             if (!format.HasDataDefinitionRow())
