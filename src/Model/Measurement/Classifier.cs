@@ -112,7 +112,7 @@ namespace IRwin.Model.Measurement
                     // Add rowindex to blankrows
                     identifier.AddBlankRowIndex(currentRowIndex);
                 }
-                else if (Options.HeadersMatches(splittedRow) >= 9)
+                else if (Options.HeadersMatches(splittedRow) >= Options.DATA_HEADER_MATCHES_LIMIT)
                 {
                     identifier.AddDataDefinitionRowIndex(currentRowIndex);
                     identifier.AddHeaderColumnIndexes(Options.HeadersMatchIndexes(splittedRow));

@@ -26,8 +26,7 @@ namespace IRwin.Model.Measurement
 
         public const string NO_DATA = "-.-";
         /// <summary>
-        /// Presumably the minimum header matches for a row to count as the data definition row; it
-        /// is not used in this file.
+        /// The minimum header matches for a row to count as the data definition row.
         /// </summary>
         public const int DATA_HEADER_MATCHES_LIMIT = 9;
 
