@@ -68,7 +68,7 @@ namespace IRwin.Model.Measurement
             int currentRowIndex = -1;
             int currentDataLogVersion = -1;
 
-            var identifier = Measurements.NewIFormatBuilder();
+            var formatBuilder = Measurements.NewIFormatBuilder();
             var dataLogFileRows = new List<List<string>>();
 
             string line;
@@ -101,21 +101,21 @@ namespace IRwin.Model.Measurement
                 if (Options.IsLastCalibration(line))
                 {
                     // Add rowindex to calibration.
-                    identifier.AddLastCalibrationRowIndex(currentRowIndex);
+                    formatBuilder.AddLastCalibrationRowIndex(currentRowIndex);
                     if (Options.CalibratedWith2_2(line))
-                        identifier.SetLelLevel(IRwinModel.LEL_LEVEL.LEL_4_4);
+                        formatBuilder.SetLelLevel(IRwinModel.LEL_LEVEL.LEL_4_4);
                     else if (Options.CalibratedWith2_5(line))
-                        identifier.SetLelLevel(IRwinModel.LEL_LEVEL.LEL_5_0);
+                        formatBuilder.SetLelLevel(IRwinModel.LEL_LEVEL.LEL_5_0);
                 }
                 else if (Options.IsBlankLine(splittedRow))
                 {
                     // Add rowindex to blankrows
-                    identifier.AddBlankRowIndex(currentRowIndex);
+                    formatBuilder.AddBlankRowIndex(currentRowIndex);
                 }
                 else if (Options.HeadersMatches(splittedRow) >= Options.DATA_HEADER_MATCHES_LIMIT)
                 {
-                    identifier.AddDataDefinitionRowIndex(currentRowIndex);
-                    identifier.AddHeaderColumnIndexes(Options.HeadersMatchIndexes(splittedRow));
+                    formatBuilder.AddDataDefinitionRowIndex(currentRowIndex);
+                    formatBuilder.AddHeaderColumnIndexes(Options.HeadersMatchIndexes(splittedRow));
 
                     break; // Ends the while loop.
                 }
@@ -127,15 +127,15 @@ namespace IRwin.Model.Measurement
                     if (currentDataLogVersion >= 4 && listofRow.Length >= 9) // else, old / unsupported old log version
                     {
                         // Minus because previous line was a header.
-                        identifier.AddDataDefinitionRowIndex(currentRowIndex - 1);
-                        identifier.AddHeaderColumnIndexes(GetIRWinHeaders(currentDataLogVersion, listofRow.Length));
+                        formatBuilder.AddDataDefinitionRowIndex(currentRowIndex - 1);
+                        formatBuilder.AddHeaderColumnIndexes(GetIRWinHeaders(currentDataLogVersion, listofRow.Length));
                     }
 
                     break; // Ends the while loop.
                 }
                 else
                 {
-                    identifier.AddRedundantRowIndex(currentRowIndex);
+                    formatBuilder.AddRedundantRowIndex(currentRowIndex);
                 }
             }
 
@@ -149,7 +149,7 @@ namespace IRwin.Model.Measurement
 
             // The result is cached, so later calls return the same format without reading the
             // stream again.
-            format = identifier.AddFile(dataLogFileRows).Build();
+            format = formatBuilder.AddFile(dataLogFileRows).Build();
             return format;
         }
 
