@@ -36,13 +36,13 @@ namespace IRwin.Tools.FileParser {
 			if ((fileStream.Length - bodyStartPos) % rowLength != 0) {
 				throw new FormatException($"Could not find a whole number of rows with rowLength: '{rowLength}' total length was: '{fileStream.Length - bodyStartPos}', in file: {FileDetails.FileName}");
 			}
-			byte[] buffer2 = new byte[rowLength];
+			byte[] rowBuffer = new byte[rowLength];
 			var logRows = new List<IRwinLogRow>();
 			var availableData = new HashSet<IRwinLogFile.DATA_COLUMNS>();
 			// Any short read ends the loop, and the buffer is reused because each row is copied
 			// out by marshalling.
-			while (fileStream.Read(buffer2, 0, buffer2.Length) == buffer2.Length) {
-				var row = convertFunc(buffer2);
+			while (fileStream.Read(rowBuffer, 0, rowBuffer.Length) == rowBuffer.Length) {
+				var row = convertFunc(rowBuffer);
 				logRows.Add(row);
 				// Only the long layout contributes C2H6, so the available columns depend on the
 				// version.
@@ -84,10 +84,10 @@ namespace IRwin.Tools.FileParser {
 			var unit = IRwinModel.UNITS.PPM;
 			// A true return marks a percent text, %LEL or vol% as the mode decides; otherwise the
 			// unit stays ppm, and the converted text becomes the CH4 value.
-			if (IRwinModel.ConvertCH4toString(rowStruct.CH4, mode, 0, out string tmpCh4)) {
+			if (IRwinModel.ConvertCH4toString(rowStruct.CH4, mode, 0, out string ch4Text)) {
 				unit = ParseCh4Unit("%", mode);
 			}
-			if (double.TryParse(tmpCh4, out var ch4)) {
+			if (double.TryParse(ch4Text, out var ch4)) {
 				var cells = new Dictionary<IRwinLogFile.DATA_COLUMNS, double?>() {
 					{ IRwinLogFile.DATA_COLUMNS.CH4 , ch4 },
 					{ IRwinLogFile.DATA_COLUMNS.CO2, rowStruct.CO2 },
@@ -110,7 +110,7 @@ namespace IRwin.Tools.FileParser {
 					cells
 				);
 			}
-			throw new FormatException($"Failed to convert and parse raw value: '{rowStruct.CH4}' via '{tmpCh4}' to correct double.");
+			throw new FormatException($"Failed to convert and parse raw value: '{rowStruct.CH4}' via '{ch4Text}' to correct double.");
 
 		}
 
