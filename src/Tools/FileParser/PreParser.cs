@@ -124,7 +124,7 @@ namespace IRwin.Tools.FileParser
             byte[] headerByteStream = new byte[EndOfHeader];
 
             fileStream.Position = 0;
-            fileStream.Read(headerByteStream, 0, (int)EndOfHeader);
+            fileStream.Read(headerByteStream, 0, EndOfHeader);
             string header = System.Text.Encoding.UTF8.GetString(headerByteStream);
 
             int startOfHeader = FindStartOfHeader(header);
@@ -136,10 +136,10 @@ namespace IRwin.Tools.FileParser
                 {
                     // Only when exactly five characters precede the start marker are the first
                     // four parsed as a number; otherwise the appended version is 0.
-                    int firstLineLength = startOfHeader == 5 && int.TryParse(header.Substring(0, 4), out firstLineLength) ? firstLineLength : 0;
+                    int dataLogVersion = startOfHeader == 5 && int.TryParse(header.Substring(0, 4), out dataLogVersion) ? dataLogVersion : 0;
                     // The version is appended after the header text, so it survives the strip of
                     // the leading prefix below.
-                    header += "Data log version;" + firstLineLength;
+                    header += "Data log version;" + dataLogVersion;
                 }
 
                 IrwinLogger.Get().Info("Stripped out '" + header.Substring(0, startOfHeader) + "' at start of header.");
