@@ -89,7 +89,7 @@ namespace IRwin.Model.IRwinFiles
 
         public int CompareTo(IRwinVersion otherVersion)
         {
-            if (this.Equals((object)otherVersion))
+            if (this.Equals(otherVersion))
                 return 0;
 
             // Parts are checked from major to patch, and the first part that differs in number
