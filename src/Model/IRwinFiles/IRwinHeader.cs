@@ -34,7 +34,7 @@ namespace IRwin.Model.IRwinFiles
         /// </summary>
         public Dictionary<string, string> Fields { get; }
 
-        public GenericFileHeader(BaseFileHeader baseHeder, Dictionary<string, string> fields) : base(baseHeder)
+        public GenericFileHeader(BaseFileHeader baseHeader, Dictionary<string, string> fields) : base(baseHeader)
         {
             this.Fields = fields;
         }
