@@ -80,25 +80,25 @@ namespace IRwin.Tools.FileParser
 
         public static GenericHeaderParser Produce(FileDetails fileDetail, BaseFileHeader basicFileHeader)
         {
-            HeaderType ht = HeaderType.DEFAULT;
+            HeaderType headerType = HeaderType.DEFAULT;
             switch (fileDetail.Type)
             {
                 case FileType.Log:
-                    ht = HeaderType.LOG;
+                    headerType = HeaderType.LOG;
                     break;
 
                 case FileType.Dat:
-                    ht = GetDatHeaderType(fileDetail.FileName);
+                    headerType = GetDatHeaderType(fileDetail.FileName);
                     break;
 
                 case FileType.Csv:
-                    ht = HeaderType.CSV;
+                    headerType = HeaderType.CSV;
                     break;
 
                 default:
                     break;
             }
-            return Produce(ht, basicFileHeader);
+            return Produce(headerType, basicFileHeader);
         }
 
         /// <summary>
