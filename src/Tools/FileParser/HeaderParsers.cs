@@ -164,34 +164,34 @@ namespace IRwin.Tools.FileParser
             }
             else
             {
-                var temp = row.Split(CellDelimiter);
+                var parts = row.Split(CellDelimiter);
                 // Keys or values can contain ':' too; the last two pieces are joined into the
                 // value and the rest into the key, e.g. "a:b:c:d" becomes key "a:b" and value
                 // "c:d".
-                if (temp.Length > 2)
+                if (parts.Length > 2)
                 {
                     string identifer = "";
                     string val = "";
                     string identSep = "";
                     string valSep = "";
 
-                    for (int i = 0; i < temp.Length; i++)
+                    for (int i = 0; i < parts.Length; i++)
                     {
-                        if (i < temp.Length - 2)
+                        if (i < parts.Length - 2)
                         {
-                            identifer += identSep + temp[i];
+                            identifer += identSep + parts[i];
                             identSep = CellDelimiter.ToString();
                         }
                         else
                         {
-                            val += valSep + temp[i];
+                            val += valSep + parts[i];
                             valSep = CellDelimiter.ToString();
                         }
                     }
 
                     return new[] { identifer, val };
                 }
-                return temp;
+                return parts;
             }
         }
     }
