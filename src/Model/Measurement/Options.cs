@@ -145,15 +145,15 @@ namespace IRwin.Model.Measurement
             return regex.IsMatch(str);
         }
 
-        public static bool IsMatch(DataHeader headerRegex, String str)
+        public static bool IsMatch(DataHeader header, String str)
         {
             // Throws if a DataHeader value lacks this attribute, depending on GetAttribute.
-            return headerRegex.GetAttribute<DataHeaderAttribute>().IsMatch(str);
+            return header.GetAttribute<DataHeaderAttribute>().IsMatch(str);
         }
 
-        public static string GetRegexPattern(DataHeader headerRegex)
+        public static string GetRegexPattern(DataHeader header)
         {
-            return headerRegex.GetAttribute<DataHeaderAttribute>().regexPattern;
+            return header.GetAttribute<DataHeaderAttribute>().regexPattern;
 
         }
     }
