@@ -19,7 +19,7 @@ namespace IRwin
             // Same rule as ApplicationSettingViewModel.CurrentLanguage: an InvariantCulture value
             // means no language has been chosen.
             CultureInfo language = SettingsModel.Default.Language;
-            if (SettingsModel.Default.UseSystemLanguge || language.Equals(CultureInfo.InvariantCulture))
+            if (SettingsModel.Default.UseSystemLanguage || language.Equals(CultureInfo.InvariantCulture))
                 language = CultureInfo.InstalledUICulture;
             Thread.CurrentThread.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = language;
             base.OnStartup(e);

@@ -27,7 +27,7 @@ namespace IRwin.Models
         /// <summary>
         /// When true, the system culture is used rather than Language.
         /// </summary>
-        Boolean UseSystemLanguge { get; set; }
+        Boolean UseSystemLanguage { get; set; }
 
         /// <summary>
         /// When true, saved files are written without their header rows.

@@ -91,7 +91,7 @@ namespace IRwin.Models {
 
         /// <summary>
         /// The stored culture is applied as the UI culture at the next start (App.OnStartup), unless
-        /// UseSystemLanguge is set.
+        /// UseSystemLanguage is set.
         /// </summary>
         public CultureInfo Language {
             get => settings.Language;
@@ -101,7 +101,7 @@ namespace IRwin.Models {
             }
         }
 
-        public bool UseSystemLanguge {
+        public bool UseSystemLanguage {
             get => settings.UseSystemLanguage;
             set {
                 settings.UseSystemLanguage = value;

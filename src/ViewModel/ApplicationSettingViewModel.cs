@@ -32,16 +32,16 @@ namespace IRwin.ViewModel
         }
 
         #region Publish
-        public bool UseSystemLanguge
+        public bool UseSystemLanguage
         {
-            get { return Models.SettingsModel.Default.UseSystemLanguge; }
+            get { return Models.SettingsModel.Default.UseSystemLanguage; }
             set
             {
                 // The change guard stops redundant PropertyChanged events and leaves the stored
                 // language alone when the toggle is re-set to its current value.
-                if (value != Models.SettingsModel.Default.UseSystemLanguge)
+                if (value != Models.SettingsModel.Default.UseSystemLanguage)
                 {
-                    Models.SettingsModel.Default.UseSystemLanguge = value;
+                    Models.SettingsModel.Default.UseSystemLanguage = value;
                     // Switching the system language off always resets the language to en-US. It
                     // does not restore any earlier manual choice.
                     if (value)
@@ -49,7 +49,7 @@ namespace IRwin.ViewModel
                     else
                         CurrentLanguage = CultureInfo.GetCultureInfo("en-US");
 
-                    RaisePropertyChanged(nameof(UseSystemLanguge));
+                    RaisePropertyChanged(nameof(UseSystemLanguage));
                 }
             }
         }
@@ -61,8 +61,8 @@ namespace IRwin.ViewModel
             {
                 CultureInfo culture = SystemLanguage;
                 // An InvariantCulture value means no language has been chosen. In that case the
-                // system UI culture is returned even when UseSystemLanguge is false.
-                if (!Models.SettingsModel.Default.UseSystemLanguge && !Models.SettingsModel.Default.Language.Equals(CultureInfo.InvariantCulture))
+                // system UI culture is returned even when UseSystemLanguage is false.
+                if (!Models.SettingsModel.Default.UseSystemLanguage && !Models.SettingsModel.Default.Language.Equals(CultureInfo.InvariantCulture))
                     culture = Models.SettingsModel.Default.Language;
                 return culture;
             }

@@ -14,32 +14,32 @@ namespace IRwin.Tests
     public class SettingsTests : IDisposable
     {
         private readonly CultureInfo language = SettingsModel.Default.Language;
-        private readonly bool useSystemLanguage = SettingsModel.Default.UseSystemLanguge;
+        private readonly bool useSystemLanguage = SettingsModel.Default.UseSystemLanguage;
         private readonly string downloadPath = SettingsModel.Default.LastDownloadPath;
 
         public void Dispose()
         {
             SettingsModel.Default.Language = language;
-            SettingsModel.Default.UseSystemLanguge = useSystemLanguage;
+            SettingsModel.Default.UseSystemLanguage = useSystemLanguage;
             SettingsModel.Default.LastDownloadPath = downloadPath;
         }
 
         [Fact]
         public void ChosenLanguageIsStoredAndSystemLanguageReplacesIt()
         {
-            SettingsModel.Default.UseSystemLanguge = true;
+            SettingsModel.Default.UseSystemLanguage = true;
             var settings = new ApplicationSettingViewModel(new MainViewModel());
 
-            settings.UseSystemLanguge = false;
+            settings.UseSystemLanguage = false;
             settings.CurrentLanguage = CultureInfo.GetCultureInfo("fr-FR");
 
             Assert.Equal("fr-FR", SettingsModel.Default.Language.Name);
             Assert.Equal("fr-FR", settings.CurrentLanguage.Name);
             Assert.Contains(CultureInfo.GetCultureInfo("en-US"), settings.AvailableLanguages);
 
-            settings.UseSystemLanguge = true;
+            settings.UseSystemLanguage = true;
 
-            Assert.True(SettingsModel.Default.UseSystemLanguge);
+            Assert.True(SettingsModel.Default.UseSystemLanguage);
             Assert.Equal(CultureInfo.InstalledUICulture, SettingsModel.Default.Language);
         }
 
