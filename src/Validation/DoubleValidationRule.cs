@@ -14,9 +14,9 @@ namespace IRwin.Validation
                 return ValidationResult.ValidResult;
             // Parses with the current thread culture, not cultureInfo, so the decimal separator
             // follows the system setting.
-            if (double.TryParse(value.ToString(), out double d2))
+            if (double.TryParse(value.ToString(), out _))
                 return ValidationResult.ValidResult;
-            if (value is string str && double.TryParse(str, out double d3))
+            if (value is string str && double.TryParse(str, out _))
                 return ValidationResult.ValidResult;
             return new ValidationResult(false, "Not a double.");
         }

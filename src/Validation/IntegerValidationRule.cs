@@ -12,9 +12,9 @@ namespace IRwin.Validation
                 return new ValidationResult(false, "Not a integer.");
             if (value is int)
                 return ValidationResult.ValidResult;
-            if (int.TryParse(value.ToString(), out int i2))
+            if (int.TryParse(value.ToString(), out _))
                 return ValidationResult.ValidResult;
-            if (value is string str && int.TryParse(str, out int i3))
+            if (value is string str && int.TryParse(str, out _))
                 return ValidationResult.ValidResult;
             return new ValidationResult(false, "Not a integer.");
         }
