@@ -10,8 +10,8 @@ namespace IRwin.Tools
     {
         public static string GetVersionString()
         {
-            var asm = Assembly.GetExecutingAssembly().GetName().Version;
-            return $"{asm.Major}.{asm.Minor:00}";
+            var version = Assembly.GetExecutingAssembly().GetName().Version;
+            return $"{version.Major}.{version.Minor:00}";
         }
     }
 }
