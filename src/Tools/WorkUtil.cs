@@ -78,9 +78,9 @@ namespace IRwin.Tools
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
 
-            var progress = new Grid { Margin = new Thickness(20) };
-            progress.Children.Add(new ProgressBar { IsIndeterminate = true, Width = 300, Height = 100 });
-            loadingWindow.Content = progress;
+            var panel = new Grid { Margin = new Thickness(20) };
+            panel.Children.Add(new ProgressBar { IsIndeterminate = true, Width = 300, Height = 100 });
+            loadingWindow.Content = panel;
 
             loadingWindow.Show();
 
