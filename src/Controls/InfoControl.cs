@@ -34,14 +34,14 @@ namespace IRwin.Controls
 
 		private static void ShowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			InfoControl infoM = d as InfoControl;
+			InfoControl infoControl = d as InfoControl;
 			// Shows a message box only on a false-to-true change with a non-empty Message. To show
 			// it again, Show must be set to false and then back to true.
 			if ((bool)e.NewValue &&
 				!(bool)e.OldValue &&
-				!string.IsNullOrEmpty(infoM.Message))
+				!string.IsNullOrEmpty(infoControl.Message))
 			{
-				MessageBox.Show(infoM.Message);
+				MessageBox.Show(infoControl.Message);
 			}
 		}
 	}
