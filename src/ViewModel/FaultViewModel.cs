@@ -27,9 +27,9 @@ namespace IRwin.ViewModel
         public bool CanClearFaults()
         {
             bool result = false;
-            foreach (LimitedQueue<Fault> fault in Faults)
+            foreach (LimitedQueue<Fault> queue in Faults)
             {
-                if (!fault.IsEmpty) {
+                if (!queue.IsEmpty) {
                     result = true;
                 }
             }
