@@ -92,17 +92,17 @@ namespace IRwin.ViewModel
         public class Enumerator : IEnumerator<O>
         {
 
-            IEnumerator<I> list;
+            IEnumerator<I> source;
 
-            public Enumerator(IEnumerator<I> list)
+            public Enumerator(IEnumerator<I> source)
             {
-                this.list = list;
+                this.source = source;
             }
 
             /// <summary>
             /// A new wrapper object is created on every read of Current.
             /// </summary>
-            public O Current => (O)GridRow<I>.Produce<I>(typeof(O), list.Current);
+            public O Current => (O)GridRow<I>.Produce<I>(typeof(O), source.Current);
 
             object IEnumerator.Current => Current;
 
@@ -111,17 +111,17 @@ namespace IRwin.ViewModel
             /// </summary>
             public void Dispose()
             {
-                list = null;
+                source = null;
             }
 
             public bool MoveNext()
             {
-                return list.MoveNext();
+                return source.MoveNext();
             }
 
             public void Reset()
             {
-                list.Reset();
+                source.Reset();
             }
         }
         readonly IEnumerable<I> dataList;
