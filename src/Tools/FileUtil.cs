@@ -188,7 +188,6 @@ namespace IRwin.Tools
 
             if (!string.IsNullOrEmpty(Path.GetExtension(newFile)))
             {
-                string ending = filename;
                 string orgEnding = Path.GetExtension(filename);
                 int i = 1;
                 // Each candidate is rebuilt from the original name, so "a.pdf" tries "a-1.pdf",
@@ -197,18 +196,17 @@ namespace IRwin.Tools
                 {
                     // Only the last occurrence of the extension is replaced, so "a.pdf.pdf"
                     // becomes "a.pdf-1.pdf".
-                    newFile = ending.Substring(0, ending.LastIndexOf(orgEnding)) + "-" + i + orgEnding;
+                    newFile = filename.Substring(0, filename.LastIndexOf(orgEnding)) + "-" + i + orgEnding;
                     ++i;
                 }
             }
             else
             {
-                string ending = filename;
                 int i = 1;
                 while (FileExist(newFile))
                 {
                     // With no extension the suffix is appended, giving "a-1", "a-2" and so on.
-                    newFile = ending + "-" + i;
+                    newFile = filename + "-" + i;
                     ++i;
                 }
             }
