@@ -129,8 +129,8 @@ namespace IRwin.Tools
 
             try
             {
-                var _tempFile = new StreamReader(@file); // creating a streamreader to test if the file can be opened.
-                _tempFile.Close(); // closes stream
+                var reader = new StreamReader(@file); // creating a streamreader to test if the file can be opened.
+                reader.Close(); // closes stream
                 return true; // successfully opened file and closed strem reader
             }
             catch (IOException)
