@@ -16,7 +16,7 @@ namespace IRwin.Views.Services
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog
             {
                 InitialDirectory = startFolder,
-                Filter = "CSV Files (*.csv)|*.csv;*.CSV",
+                Filter = Tools.FileUtil.CsvFilter,
                 Title = Properties.strings.dlg_select_irwin_log_file
             };
 
@@ -26,7 +26,7 @@ namespace IRwin.Views.Services
             string fileName = dialog.FileName;
 
             // Process open file dialog box results
-            if (result == true && Tools.FileUtil.IsFileOf(fileName, ".csv"))
+            if (result == true && Tools.FileUtil.IsFileOf(fileName, Tools.FileUtil.CsvExt))
             {
                 file = fileName;
                 return true;
@@ -45,15 +45,11 @@ namespace IRwin.Views.Services
         {
             // Three entries give the 1-based filter indexes: 1 CSV, 2 ZIP, 3 log/dat. Case
             // variants are listed one by one, e.g. .LOG.txt.
-            const string FILTER = "IRwin Viewer Files (*.csv)|*.csv;*.CSV" +
-                                "|Packed IRwin Files (*.zip)|*.zip;*.ZIP" +
-                                "|IRwin Files (*.log, *.dat)|*.log;*.log.txt;*.dat;*.LOG;*.LOG.TXT;*.DAT;*.LOG.txt;*.log.TXT;";
-
             // Configure open file dialog box
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog
             {
                 InitialDirectory = startFolder,
-                Filter = FILTER,
+                Filter = Tools.FileUtil.IRwinFilter,
                 FilterIndex = fileTypeIndex,
                 Title = Properties.strings.dlg_select_file
             };
@@ -111,15 +107,11 @@ namespace IRwin.Views.Services
 
         public bool SelectImageFile(out string image, string startFolder)
         {
-            const string FILTER = "All Image Files (*.jpg, *.jpeg, *.png)|*.jpg;*.jpeg;*.png;*.JPG;*.JPEG;*.PNG" +
-                                "|PNG Files (*.png)|*.png;*.PNG" +
-                                "|JPEG Files (*.jpg, *.jpeg)|*.jpg;*.jpeg*.JPG;*.JPEG";
-
             // Configure open file dialog box
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog()
             {
                 InitialDirectory = startFolder,
-                Filter = FILTER,
+                Filter = Tools.FileUtil.ImageFilter,
                 Title = Properties.strings.dlg_choose_icon
             };
 
@@ -128,7 +120,7 @@ namespace IRwin.Views.Services
             string fileName = dialog.FileName;
 
             // Process open file dialog box results
-            if (result == true && Tools.FileUtil.IsFileOf(fileName, ".jpg", ".jpeg", ".png"))
+            if (result == true && Tools.FileUtil.IsFileOf(fileName, Tools.FileUtil.JpgExt, Tools.FileUtil.JpegExt, Tools.FileUtil.PngExt))
             {
                 image = fileName;
                 return true;
