@@ -16,7 +16,7 @@ namespace IRwin.Converters
         {
             // If any value is not a bool, for example while a binding is still unresolved, this
             // returns UnsetValue so the target falls back to its default instead of getting false.
-            return values.All(value => value is bool) ? values.All(value => (bool)value) : (object)DependencyProperty.UnsetValue;
+            return values.All(value => value is bool) ? values.All(value => (bool)value) : DependencyProperty.UnsetValue;
         }
 
         /// <summary>
