@@ -129,8 +129,8 @@ namespace IRwin.Tools
 
             try
             {
-                var _tempFile = new StreamReader(@file); // creating a streamreader to test if the file can be opened.
-                _tempFile.Close(); // closes stream
+                var reader = new StreamReader(@file); // creating a streamreader to test if the file can be opened.
+                reader.Close(); // closes stream
                 return true; // successfully opened file and closed strem reader
             }
             catch (IOException)
@@ -188,7 +188,6 @@ namespace IRwin.Tools
 
             if (!string.IsNullOrEmpty(Path.GetExtension(newFile)))
             {
-                string ending = filename;
                 string orgEnding = Path.GetExtension(filename);
                 int i = 1;
                 // Each candidate is rebuilt from the original name, so "a.pdf" tries "a-1.pdf",
@@ -197,18 +196,17 @@ namespace IRwin.Tools
                 {
                     // Only the last occurrence of the extension is replaced, so "a.pdf.pdf"
                     // becomes "a.pdf-1.pdf".
-                    newFile = ending.Substring(0, ending.LastIndexOf(orgEnding)) + "-" + i + orgEnding;
+                    newFile = filename.Substring(0, filename.LastIndexOf(orgEnding)) + "-" + i + orgEnding;
                     ++i;
                 }
             }
             else
             {
-                string ending = filename;
                 int i = 1;
                 while (FileExist(newFile))
                 {
                     // With no extension the suffix is appended, giving "a-1", "a-2" and so on.
-                    newFile = ending + "-" + i;
+                    newFile = filename + "-" + i;
                     ++i;
                 }
             }
