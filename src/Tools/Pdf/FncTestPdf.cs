@@ -17,10 +17,10 @@ namespace IRwin.Tools.Pdf
     public class FncTestPdf : CommonPdf
     {
         // Area for drawing graphs and results.
-        private static readonly PointPair SouthWest = PointPair.NewInstance(0.02f, 0.50f, 0.50f, 0.80f);
-        private static readonly PointPair SubFooter = PointPair.NewInstance(0.02f, 0.80f, 0.50f, 0.92f);
-        private static readonly PointPair SouthEast = PointPair.NewInstance(0.50f, 0.50f, 0.98f, 0.92f);
-        private static readonly PointPair North = PointPair.NewInstance(0.02f, 0.2025f, 0.98f, 0.50f);
+        private static readonly PointPair SouthWest = PointPair.NewInstance(Margin, 0.50f, 0.50f, 0.80f);
+        private static readonly PointPair SubFooter = PointPair.NewInstance(Margin, 0.80f, 0.50f, 0.92f);
+        private static readonly PointPair SouthEast = PointPair.NewInstance(0.50f, 0.50f, 1 - Margin, 0.92f);
+        private static readonly PointPair North = PointPair.NewInstance(Margin, 0.2025f, 1 - Margin, 0.50f);
         // Univ mode, 2x1.
         private static readonly PointPair[,] NorthUniv = SplitBox(North, 1, 2, 0.025f, 0f);
         private static readonly PointPair[,] SouthUniv = SplitBox(SouthEast, 2, 1, 0f, 0f);

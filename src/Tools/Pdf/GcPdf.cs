@@ -30,9 +30,9 @@ namespace IRwin.Tools.Pdf
         /// Page bands as fractions of the page (left, top, right, bottom); graph on top, map and
         /// gases below, signatures under them, stacked with no overlap.
         /// </summary>
-        private static readonly PointPair North = PointPair.NewInstance(0.02f, 0.2f, 0.98f, 0.5f);
-        private static readonly PointPair South = PointPair.NewInstance(0.02f, 0.5f, 0.98f, 0.8f);
-        private static readonly PointPair SubFooter = PointPair.NewInstance(0.02f, 0.8f, 0.98f, 0.92f);
+        private static readonly PointPair North = PointPair.NewInstance(Margin, 0.2f, 1 - Margin, 0.5f);
+        private static readonly PointPair South = PointPair.NewInstance(Margin, 0.5f, 1 - Margin, 0.8f);
+        private static readonly PointPair SubFooter = PointPair.NewInstance(Margin, 0.8f, 1 - Margin, 0.92f);
 
         /// <summary>
         /// Returns the field at index; throws IndexOutOfRangeException when the line has fewer

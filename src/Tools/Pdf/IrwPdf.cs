@@ -23,9 +23,9 @@ namespace IRwin.Tools.Pdf
     {
         private static readonly float markerPositionIncY = 0.12f;
         private static readonly float markerHeight = 0.1f;
-        private static readonly PointPair North = PointPair.NewInstance(0.02f, 0.2f, 0.98f, 0.55f);
-        private static readonly PointPair South = PointPair.NewInstance(0.02f, 0.55f, 0.98f, 0.8f);
-        private static readonly PointPair SubFooter = PointPair.NewInstance(0.02f, 0.8f, 0.98f, 0.92f);
+        private static readonly PointPair North = PointPair.NewInstance(Margin, 0.2f, 1 - Margin, 0.55f);
+        private static readonly PointPair South = PointPair.NewInstance(Margin, 0.55f, 1 - Margin, 0.8f);
+        private static readonly PointPair SubFooter = PointPair.NewInstance(Margin, 0.8f, 1 - Margin, 0.92f);
 
         /// <summary>
         /// This method will convert the actual size of the given <code>frameworkElement</code>
